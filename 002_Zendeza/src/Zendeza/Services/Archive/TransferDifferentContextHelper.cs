@@ -1,0 +1,356 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using Zendeza.Data.Archive;
+using Zendeza.Domain.Core.Archive;
+
+namespace Zendeza.Services.Archive
+{
+    /// <summary>
+    /// Copies an exam and its files into the target context. Each linked lookup record is matched
+    /// in the target by its natural key and reused, or added and saved at once, so its
+    /// store-generated ID is ready before the next step copies it into a foreign key.
+    /// </summary>
+    public static class TransferDifferentContextHelper
+    {
+        public static Exam AddExam(ArchiveContext context, List<ExamFile> examFileToAdd)
+        {
+            // An empty list returns null and writes nothing to the target.
+            if (examFileToAdd.Count == 0)
+            {
+                return null;
+            }
+
+            Exam exam;
+            // All files are taken to belong to the exam of the first one; any other exam they
+            // point to is not looked at.
+            var examTmp = examFileToAdd.First().Exam;
+            //controllo presenaza esame paziente
+            var smookedExam = examTmp.GetExamPresentInArchive(context);
+            // When the target already holds the exam, its patient, marker and fields stay as they
+            // are, and the new files are only attached to it.
+            if (smookedExam != null)
+            {
+                exam = smookedExam;
+            }else{
+                //aggiungo se esame non è presente
+                exam = new Exam();
+
+                exam.Patient = AddPatient(context, examTmp.Patient);
+                // AddPatient always returns a patient that is either loaded from or already saved
+                // in the target, so its ID is set.
+                exam.PatientID = exam.Patient.ID;
+                exam.Code = examTmp.Code;
+                exam.rv_1 = examTmp.rv_1;
+                exam.rv_2 = examTmp.rv_2;
+                exam.rv_3 = examTmp.rv_3;
+                exam.rv_4 = examTmp.rv_4;
+                exam.rv_5 = examTmp.rv_5;
+                exam.rv_6 = examTmp.rv_6;
+                exam.rv_7 = examTmp.rv_7;
+                exam.rv_8 = examTmp.rv_8;
+                exam.Marker = AddMarker(context, examTmp.Marker);
+                exam.MarkerID = exam.Marker.ID;
+                exam.Comment = examTmp.Comment;
+
+                context.Exams.Add(exam);
+                // The exam is saved here so that its ID exists before CreateExamFile copies
+                // Exam.ID into each ExamID.
+                context.SaveChanges();
+            }
+
+            AddExanFile(context, examFileToAdd, exam);
+
+            // Runs only after all files are attached, so it sees both the existing and the new
+            // files of the exam. The second save stores whatever it changes.
+            exam.ControlPrimary();
+            context.SaveChanges();
+
+            return exam;
+        }
+
+        private static ICollection<ExamFile> AddExanFile(ArchiveContext context, ICollection<ExamFile> examFilesToTransfer,
+            Exam targetExam)
+        {
+            ICollection<ExamFile> examFilesAdded = new List<ExamFile>();
+            foreach (var examFile in examFilesToTransfer)
+            {
+                var file = new ExamFile();
+                file = CreateExamFile(context, examFile, targetExam);
+                examFilesAdded.Add(file);
+            }
+
+            return examFilesAdded;
+        }
+
+        private static ExamFile CreateExamFile(ArchiveContext context, ExamFile examFile, Exam targetExam)
+        {
+            var examFileNew = new ExamFile();
+            examFileNew.Exam = targetExam;
+            examFileNew.ExamID = examFileNew.Exam.ID;
+            examFileNew.Storage = AddStorage(context, examFile.Storage);
+            // A file with no storage keeps a null Storage, and StorageID keeps its default.
+            if (examFileNew.Storage != null)
+            {
+                examFileNew.StorageID = examFileNew.Storage.ID;
+            }
+
+            examFileNew.Primary = examFile.Primary;
+            examFileNew.ExamFileType = AddExamFileType(context, examFile.ExamFileType);
+            examFileNew.ExamFileTypeID = examFileNew.ExamFileType.ID;
+            examFileNew.Date = examFile.Date;
+            examFileNew.Technician = AddDoctorTechnician(context, examFile.Technician);
+            examFileNew.TechnicianID = examFileNew.Technician.ID;
+            examFileNew.Doctor = AddDoctorTechnician(context, examFile.Doctor);
+            examFileNew.DoctorID = examFileNew.Doctor.ID;
+            examFileNew.ReqDoctor = AddDoctorTechnician(context, examFile.ReqDoctor);
+            examFileNew.ReqDoctorID = examFileNew.ReqDoctor.ID;
+            examFileNew.HospitalDepartment = AddHospitalDepartment(context, examFile.HospitalDepartment);
+            examFileNew.HospitalDepartmentID = examFileNew.HospitalDepartment.ID;
+            examFileNew.Duration = examFile.Duration;
+            examFileNew.PathLocal = examFile.PathLocal;
+            examFileNew.PathArchive = examFile.PathArchive;
+            examFileNew.FileDateLastModify = examFile.FileDateLastModify;
+            examFileNew.FileLen = examFile.FileLen;
+            examFileNew.Comment = examFile.Comment;
+            examFileNew.UsedByResource = examFile.UsedByResource;
+
+            context.ExamFiles.Add(examFileNew);
+            // Each file is saved on its own. If a later file fails, the files before it stay in
+            // the target.
+            context.SaveChanges();
+
+            return examFileNew;
+        }
+
+        private static ExamFileType AddExamFileType(ArchiveContext context, ExamFileType examFileType)
+        {
+            // File types are matched on Type. The first match is reused; otherwise the incoming
+            // type is added and saved.
+            ExamFileType examFileTypeEquivalent = context.ExamFileTypes
+                .Where(a => a.Type == examFileType.Type)
+                .FirstOrDefault<ExamFileType>();
+
+            if (examFileTypeEquivalent != null)
+            {
+                examFileType = examFileTypeEquivalent;
+            }
+            else
+            {
+                // The incoming instance itself is added to this context rather than a copy, so its
+                // key values are the ones the target store assigns on save.
+                context.ExamFileTypes.Add(examFileType);
+                context.SaveChanges();
+            }
+
+            return examFileType;
+        }
+
+        private static Storage AddStorage(ArchiveContext context, Storage storage)
+        {
+            // Storage is the only optional lookup here. The other Add methods read a property of
+            // their argument and need it to be non-null.
+            if (storage == null)
+            {
+                return storage; 
+            }
+            Storage examFileTypeEquivalent = context.Storages
+                .Where(a => a.Name == storage.Name)
+                .FirstOrDefault<Storage>();
+
+            if (examFileTypeEquivalent != null)
+            {
+                storage = examFileTypeEquivalent;
+            }
+            else
+            {
+                context.Storages.Add(storage);
+                context.SaveChanges();
+            }
+
+            return storage;
+        }
+
+        private static Patient AddPatient(ArchiveContext context, Patient patient)
+        {
+            // Which patient counts as equal is left entirely to GetEqualsPatient. A match is
+            // returned as it is, and none of the incoming fields are copied onto it.
+            Patient patientEquivalent = context.GetEqualsPatient(patient);
+            if (patientEquivalent != null)
+            {
+                return patientEquivalent;
+            }else{
+                patientEquivalent = new Patient();
+
+                patientEquivalent.Title = patient.Title;
+                patientEquivalent.LastName = patient.LastName;
+                patientEquivalent.FirstName = patient.FirstName;
+                patientEquivalent.MiddleName = patient.MiddleName;
+                patientEquivalent.BirthDate = patient.BirthDate;
+                patientEquivalent.SexMale = patient.SexMale;
+                patientEquivalent.Height = patient.Height;
+                patientEquivalent.Weight = patient.Weight;
+                patientEquivalent.Address = patient.Address;
+                // City, province and country are each matched on Name by itself, not as a chain.
+                // Two cities with the same name in different provinces map to one target city.
+                patientEquivalent.City = AddCities(context, patient.City);
+                patientEquivalent.CityID = patientEquivalent.City.ID;
+                patientEquivalent.Province = AddProvince(context, patient.Province);
+                patientEquivalent.ProvinceID = patientEquivalent.Province.ID;
+                patientEquivalent.ZipCode = patient.ZipCode;
+                patientEquivalent.Country = AddCountry(context, patient.Country);
+                patientEquivalent.CountryID = patientEquivalent.Country.ID;
+                patientEquivalent.TelephoneHome = patient.TelephoneHome;
+                patientEquivalent.TelephoneWork = patient.TelephoneWork;
+                patientEquivalent.InsuranceNumber = patient.InsuranceNumber;
+                patientEquivalent.InsuranceCompany = patient.InsuranceCompany;
+                patientEquivalent.PatientCode1 = patient.PatientCode1;
+                patientEquivalent.PatientCode2 = patient.PatientCode2;
+                patientEquivalent.HospitalDepartment = AddHospitalDepartment(context, patient.HospitalDepartment);
+                patientEquivalent.HospitalDepartmentID = patientEquivalent.HospitalDepartment.ID;
+                patientEquivalent.Comment = patient.Comment;
+                // Goes through the same four-field match as the doctors and technicians on exam
+                // files.
+                patientEquivalent.DoctorTechnician = AddDoctorTechnician(context, patient.DoctorTechnician);
+                patientEquivalent.DoctorTechnicianID = patientEquivalent.DoctorTechnician.ID;
+                patientEquivalent.Free1 = patient.Free1;
+                patientEquivalent.Free2 = patient.Free2;
+                patientEquivalent.Marker = AddMarker(context, patient.Marker);
+                patientEquivalent.MarkerID = patientEquivalent.Marker.ID;
+                patientEquivalent.UsedByResource = patient.UsedByResource;
+                patientEquivalent.RecDate = patient.RecDate;
+                
+                context.Patients.Add(patientEquivalent);
+                context.SaveChanges();
+            }
+
+            return patientEquivalent;
+        }
+
+        private static DoctorTechnician AddDoctorTechnician(ArchiveContext context,
+            DoctorTechnician doctorTechnician)
+        {
+            // A person is matched on first name, last name and both flags together. The same name
+            // as a doctor and as a technician gives two records. If several rows match, the first
+            // one returned is used.
+            DoctorTechnician doctorTechnicianEquivalent = context.DoctorTechnicians
+                .Where(a => a.FirstName == doctorTechnician.FirstName &&
+                            a.LastName == doctorTechnician.LastName &&
+                            a.IsDoctor == doctorTechnician.IsDoctor &&
+                            a.IsInternal == doctorTechnician.IsInternal)
+                .FirstOrDefault<DoctorTechnician>();
+
+            if (doctorTechnicianEquivalent != null)
+            {
+                doctorTechnician = doctorTechnicianEquivalent;
+            }
+            else
+            {
+                context.DoctorTechnicians.Add(doctorTechnician);
+                context.SaveChanges();
+            }
+
+            return doctorTechnician;
+        }
+
+        private static Marker AddMarker(ArchiveContext context,
+            Marker marker)
+        {
+            // Markers are matched on Name alone, so records that share a name collapse into one
+            // target marker.
+            Marker markerEquivalent = context.Markers
+                .Where(a => a.Name == marker.Name)
+                .FirstOrDefault<Marker>();
+
+            if (markerEquivalent != null)
+            {
+                marker = markerEquivalent;
+            }
+            else
+            {
+                context.Markers.Add(marker);
+                context.SaveChanges();
+            }
+            return marker;
+        }
+
+        private static HospitalDepartment AddHospitalDepartment(ArchiveContext context,
+            HospitalDepartment hospitalDepartment)
+        {
+            // Departments are matched on Name only. The patient and each file resolve their
+            // department on their own, and may reuse the same row.
+            HospitalDepartment hospitalDepartmentEquivalent = context.HospitalDepartments
+                .Where(a => a.Name == hospitalDepartment.Name)
+                .FirstOrDefault<HospitalDepartment>();
+
+            if (hospitalDepartmentEquivalent != null)
+            {
+                hospitalDepartment = hospitalDepartmentEquivalent;
+            }
+            else
+            {
+                context.HospitalDepartments.Add(hospitalDepartment);
+                context.SaveChanges();
+            }
+            return hospitalDepartment;
+        }
+
+        private static Country AddCountry(ArchiveContext context,
+            Country country)
+        {
+            Country countryEquivalent = context.Countries
+                .Where(a => a.Name == country.Name)
+                .FirstOrDefault<Country>();
+
+            if (countryEquivalent != null)
+            {
+                country = countryEquivalent;
+            }
+            else
+            {
+                context.Countries.Add(country);
+                context.SaveChanges();
+            }
+            return country;
+        }
+
+        private static Province AddProvince(ArchiveContext context,
+            Province country)
+        {
+            Province countryEquivalent = context.Provinces
+                .Where(a => a.Name == country.Name)
+                .FirstOrDefault<Province>();
+
+            if (countryEquivalent != null)
+            {
+                country = countryEquivalent;
+            }
+            else
+            {
+                context.Provinces.Add(country);
+                context.SaveChanges();
+            }
+            return country;
+        }
+
+        private static City AddCities(ArchiveContext context,
+            City country)
+        {
+            City countryEquivalent = context.Cities
+                .Where(a => a.Name == country.Name)
+                .FirstOrDefault<City>();
+
+            if (countryEquivalent != null)
+            {
+                country = countryEquivalent;
+            }
+            else
+            {
+                context.Cities.Add(country);
+                context.SaveChanges();
+            }
+            return country;
+        }
+    }
+}
