@@ -77,5 +77,13 @@ namespace Zendeza.Data.BackgroundTransfer
         {
             get { return fileSettings; }
         }
+
+        /// <summary>
+        /// Archive database options; each is off unless something sets it.
+        /// </summary>
+        public static class DbOptions
+        {
+            public static bool OptId1AsPrimaryKeyEnabled { get; set; }
+        }
     }
 }

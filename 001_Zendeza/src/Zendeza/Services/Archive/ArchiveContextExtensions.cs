@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Zendeza.Data.BackgroundTransfer;
 using Zendeza.Data.Archive;
 using Zendeza.Domain.Core.Archive;
 

@@ -11,5 +11,6 @@ namespace Zendeza.Domain.Transfer.Types
 		CopyToSecurityMoveToWorkingArea = 0,
 		CopyToWorkingAreaMoveToSecurity = 1,
 		MoveToWorkingArea = 2,
+		Invalid = -1,
 	}
 }
