@@ -30,31 +30,58 @@ internal static class Fixtures
     }
 
     /// <summary>A resource over a new folder and, unless told otherwise, a new archive with the lookups.</summary>
-    public static Resource NewResource(string description, bool createArchive = true)
+    public static Resource NewResource(string description, bool createArchive = true, bool lookups = true)
     {
         var folder = NewFolder(description);
         var resource = new Resource { Description = description, PathResource = folder, ServerName = "localhost", DatabaseName = Path.GetFileName(folder) };
         if (createArchive)
         {
             Directory.CreateDirectory(ArchiveConnectionFactory.ArchiveFolder);
-            Sql(resource, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "archive-schema.sql")), create: true);
-            Sql(resource, @"INSERT INTO Country(ID,Name) VALUES (1,'Italia'); INSERT INTO Province(ID,Name) VALUES (1,'MI');
-                INSERT INTO City(_ID,_Name) VALUES (1,'Milano'); INSERT INTO Marker(_ID,_Name) VALUES (3,'Unknown');
-                INSERT INTO HospitalDepartment(Id,Name) VALUES (8,'Neurologia');
-                INSERT INTO DoctorTechnician(ID,Title,FirstName,LastName,IsDoctor,IsInternal) VALUES (17,'Dr','Anna','Rossi',1,1);
-                INSERT INTO ExamFileType(Id,Type,""Primary"",Priority,IsVisible,File_Exclude,Prefix,Extension) VALUES
-                  (1,'EEG',1,1,1,0,'EEG','trc'),(4,'Report',0,5,1,0,'REP','pdf'),(12,'PatMkr',0,9,0,0,'MKR','');");
+            Run(resource, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "archive-schema.sql")), true, new object[0], c => c.ExecuteNonQuery());
+            if (lookups)
+            {
+                Insert(resource, "Country", "ID,Name", new object[] { 1, "Italia" });
+                Insert(resource, "Province", "ID,Name", new object[] { 1, "MI" });
+                Insert(resource, "City", "_ID,_Name", new object[] { 1, "Milano" });
+                Insert(resource, "Marker", "_ID,_Name", new object[] { 3, "Unknown" });
+                Insert(resource, "HospitalDepartment", "Id,Name", new object[] { 8, "Neurologia" });
+                Insert(resource, "DoctorTechnician", "ID,Title,FirstName,LastName,IsDoctor,IsInternal", new object[] { 17, "Dr", "Anna", "Rossi", true, true });
+                Insert(resource, "ExamFileType", "Id,Type,\"Primary\",Priority,IsVisible,File_Exclude,Prefix,Extension",
+                    new object[] { 1, "EEG", true, 1, true, false, "EEG", "trc" }, new object[] { 4, "Report", false, 5, true, false, "REP", "pdf" },
+                    new object[] { 12, "PatMkr", false, 9, false, false, "MKR", "" });
+            }
         }
         return resource;
     }
 
-    public static void Sql(Resource resource, string sql, bool create = false)
+    /// <summary>Rows of table matching where, whose values are @p0, @p1, ...</summary>
+    public static long Count(Resource resource, string table, string where = "1=1", params object[] values)
+    {
+        return Convert.ToInt64(Run(resource, "SELECT COUNT(*) FROM " + table + " WHERE " + where, false, values, c => c.ExecuteScalar()));
+    }
+
+    public static void Insert(Resource resource, string table, string columns, params object[][] rows)
+    {
+        foreach (var row in rows)
+            Sql(resource, "INSERT INTO " + table + " (" + columns + ") VALUES (" + string.Join(",", row.Select((v, i) => "@p" + i)) + ")", row);
+    }
+
+    public static void Sql(Resource resource, string sql, params object[] values)
+    {
+        Run(resource, sql, false, values, c => c.ExecuteNonQuery());
+    }
+
+    private static object Run(Resource resource, string sql, bool create, object[] values, Func<SQLiteCommand, object> run)
     {
         var builder = new SQLiteConnectionStringBuilder { DataSource = ArchiveConnectionFactory.ArchiveFilePath(resource.ConnectionString), FailIfMissing = !create };
         using (var connection = new SQLiteConnection(builder.ConnectionString))
         {
             connection.Open();
-            using (var command = new SQLiteCommand(sql, connection)) command.ExecuteNonQuery();
+            using (var command = new SQLiteCommand(sql, connection))
+            {
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                return run(command);
+            }
         }
     }
 
@@ -96,5 +123,40 @@ internal static class Fixtures
     public static Tuple<int, string> F(int type, string name)
     {
         return Tuple.Create(type, name);
+    }
+}
+
+/// <summary>
+/// A test that opens an archive: the native SQLite library exists for x64 only.
+/// </summary>
+public sealed class ArchiveFactAttribute : Xunit.FactAttribute
+{
+    public ArchiveFactAttribute()
+    {
+        if (System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture != System.Runtime.InteropServices.Architecture.X64)
+            Skip = "The native SQLite library exists for x64 only.";
+    }
+}
+
+/// <summary>
+/// A .TRC trace with a version header whose video list holds the given numbers.
+/// </summary>
+internal static class Trc
+{
+    public const int Offset = 1024;
+
+    public static void Write(string path, byte version, string signature, int length, params int[] videoNumbers)
+    {
+        var bytes = new byte[length];
+        if (length > 364)
+        {
+            bytes[175] = version;
+            System.Text.Encoding.ASCII.GetBytes(signature).CopyTo(bytes, 352);
+            BitConverter.GetBytes(Offset).CopyTo(bytes, 360);
+            var list = videoNumbers.Concat(new[] { -1 }).ToArray();
+            for (int i = 0; i < list.Length; i++) BitConverter.GetBytes(list[i]).CopyTo(bytes, Offset + i * 16 + 8);
+        }
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllBytes(path, bytes);
     }
 }

@@ -86,9 +86,9 @@ namespace Zendeza.Data.Archive
         public T GetByID(long ID)
         {
             // Find checks entities already tracked before querying, so it can return unsaved local
-            // changes; it returns null when none match, and throws if the key is not a single
-            // long.
-            return this.entitySet.Find(ID);
+            // changes; it returns null when none match. The archive's keys are int, and Find
+            // needs the key in its own type.
+            return this.entitySet.Find((int)ID);
         }
 
         /// <summary>

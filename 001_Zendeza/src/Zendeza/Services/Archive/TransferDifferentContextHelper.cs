@@ -122,9 +122,11 @@ namespace Zendeza.Services.Archive
                 examFileTypeSrc = examFileType;
             else
             {
-                // When nothing matches, the source object itself is added and returned. It is then
-                // tracked by the target context, and its ID comes from this save.
-                mainContext.ExamFileTypes.Add(examFileTypeSrc);
+                // When nothing matches, a copy of the source row is added and returned; the source
+                // object stays with its own context, and the copy's ID comes from this save.
+                examFileTypeSrc = mainContext.ExamFileTypes.Add(new ExamFileType { Type = examFileTypeSrc.Type, Primary = examFileTypeSrc.Primary,
+                    Priority = examFileTypeSrc.Priority, IsVisible = examFileTypeSrc.IsVisible, File_Exclude = examFileTypeSrc.File_Exclude,
+                    File_App = examFileTypeSrc.File_App, Prefix = examFileTypeSrc.Prefix, Extension = examFileTypeSrc.Extension });
                 mainContext.SaveChanges();
             }
             return examFileTypeSrc;
@@ -140,7 +142,7 @@ namespace Zendeza.Services.Archive
                 storage = res ;
             else
             {
-                mainContext.Storages.Add(storage);
+                storage = mainContext.Storages.Add(new Storage { Name = storage.Name });
                 mainContext.SaveChanges();
             }
             return storage;
@@ -211,9 +213,10 @@ namespace Zendeza.Services.Archive
                 doctorTechnician = res;
             else
             {
-                // The source entity is added as-is and saved at once, so the caller can read its
+                // A copy of the source entity is added and saved at once, so the caller can read its
                 // ID on the next line.
-                mainContext.DoctorTechnicians.Add(doctorTechnician);
+                doctorTechnician = mainContext.DoctorTechnicians.Add(new DoctorTechnician { Title = doctorTechnician.Title, FirstName = doctorTechnician.FirstName,
+                    LastName = doctorTechnician.LastName, IsDoctor = doctorTechnician.IsDoctor, IsInternal = doctorTechnician.IsInternal });
                mainContext.SaveChanges(); 
             }
             return doctorTechnician;
@@ -222,7 +225,8 @@ namespace Zendeza.Services.Archive
         private static Marker AddMarker(ArchiveContext mainContext, Marker marker)
         {
             // Markers, departments, countries, provinces and cities all match on Name alone,
-            // taking the first hit. Each inserts the source object and saves when nothing matches.
+            // taking the first hit. Each inserts a copy of the source object and saves when nothing
+            // matches.
             Marker res = mainContext.Markers
                                     .Where(c => c.Name == marker.Name)                       
                                      .FirstOrDefault();
@@ -230,7 +234,7 @@ namespace Zendeza.Services.Archive
                 marker = res;
             else
             {
-                mainContext.Markers.Add(marker);
+                marker = mainContext.Markers.Add(new Marker { Name = marker.Name });
                 mainContext.SaveChanges();
             }
             return marker;
@@ -245,7 +249,7 @@ namespace Zendeza.Services.Archive
                 hospitalDepartment = res;
             else
             {
-                mainContext.HospitalDepartments.Add(hospitalDepartment);
+                hospitalDepartment = mainContext.HospitalDepartments.Add(new HospitalDepartment { Name = hospitalDepartment.Name });
                mainContext.SaveChanges();
             }
             return hospitalDepartment;
@@ -260,7 +264,7 @@ namespace Zendeza.Services.Archive
                 country = res;
             else
             {
-                mainContext.Countries.Add(country);
+                country = mainContext.Countries.Add(new Country { Name = country.Name });
                 mainContext.SaveChanges();
             }
             return country;
@@ -275,7 +279,7 @@ namespace Zendeza.Services.Archive
                province = res;
             else
             {
-                mainContext.Provinces.Add(province);
+                province = mainContext.Provinces.Add(new Province { Name = province.Name });
                 mainContext.SaveChanges();
             }
             return province;
@@ -289,7 +293,7 @@ namespace Zendeza.Services.Archive
                 city = res;
             else
             {
-                mainContext.Cities.Add(city);
+                city = mainContext.Cities.Add(new City { Name = city.Name });
                 mainContext.SaveChanges();
             }
             return city;
