@@ -22,4 +22,12 @@ internal class Channel : IEquatable<Channel>
     public string Checksum { get; set; }
     public bool IsEnabled { get; set; }
     public bool IsDefault { get; set; }
+
+    /// <summary>
+    /// Channels are the same when their keys are.
+    /// </summary>
+    public bool Equals(Channel other)
+    {
+        return other != null && Id == other.Id;
+    }
 }

@@ -53,4 +53,14 @@ internal class NetworkShare : IDisposable
         SessionLost = 2,
         Disconnected = 3
     }
+
+    /// <summary>
+    /// Cancels the share connection once; the connection is dropped even with files open on it.
+    /// </summary>
+    public void Dispose()
+    {
+        if (_disposed) return;
+        if (!string.IsNullOrEmpty(_sharePath)) NetUseDel(null, _sharePath, 2);
+        _disposed = true;
+    }
 }

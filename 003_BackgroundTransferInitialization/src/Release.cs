@@ -54,4 +54,12 @@ internal class Release : IEquatable<Release>
     /// IsReady has only a getter, so it is never stored through a setter.
     /// </summary>
     public bool IsReady { get; }
+
+    /// <summary>
+    /// Releases are the same when name, major and minor version are.
+    /// </summary>
+    public bool Equals(Release other)
+    {
+        return other != null && Name == other.Name && MajorVersion == other.MajorVersion && MinorVersion == other.MinorVersion;
+    }
 }

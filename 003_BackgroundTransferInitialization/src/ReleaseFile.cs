@@ -76,4 +76,12 @@ internal class ReleaseFile : IEquatable<ReleaseFile>
     public int Priority { get; set; }
     public string Hash { get; set; }
     public string Signature { get; set; }
+
+    /// <summary>
+    /// Files are the same when path, name, revision and hash are.
+    /// </summary>
+    public bool Equals(ReleaseFile other)
+    {
+        return other != null && Path == other.Path && Name == other.Name && Revision == other.Revision && Hash == other.Hash;
+    }
 }

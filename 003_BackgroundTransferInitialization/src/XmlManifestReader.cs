@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Common.Logging;
+using Zendeza.Domain.Transfer;
 
 /// <summary>
 /// Settings store that exposes a schedule context, transfer requests, an application version and a
@@ -10,14 +11,14 @@ internal class XmlManifestReader : ISettingsStore
 {
     private static readonly ILog Logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
     private readonly Version _version;
-    private readonly Schedule _context;
+    private readonly GeneralSettings _context;
     private readonly List<TransferRequest> _items;
     private string _agentVersion;
     /// <summary>
     /// The database password stays private; no property exposes it.
     /// </summary>
     private readonly string _databasePassword;
-    public Schedule Context { get; }
+    public GeneralSettings Context { get; }
     public List<TransferRequest> Items { get; }
     public Version AppVersion { get; }
     public Version TargetVersion { get; }

@@ -1,0 +1,6 @@
+/// <summary>
+/// The transfer model's context, as TransferContext declares it; it declares no members.
+/// </summary>
+internal interface ITransferContext
+{
+}
