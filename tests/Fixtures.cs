@@ -20,6 +20,10 @@ internal static class Fixtures
     {
         Directory.CreateDirectory(Root);
         Environment.SetEnvironmentVariable(ArchiveConnectionFactory.FolderVariable, Path.Combine(Root, "db"));
+        // The installed client's stand-in, as the README's start command sets it up: the licence
+        // check finds no activation code there.
+        Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Zendeza\H24\Client")
+            .SetValue("InstallLocation", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "client"));
     }
 
     public static string NewFolder(string name)
@@ -123,6 +127,28 @@ internal static class Fixtures
     public static Tuple<int, string> F(int type, string name)
     {
         return Tuple.Create(type, name);
+    }
+}
+
+/// <summary>
+/// The service's settings file at its real path; a file already there is put back on Dispose.
+/// </summary>
+internal sealed class RealSettingsFile : IDisposable
+{
+    public readonly string Path = System.IO.Path.Combine(Zendeza.Data.BackgroundTransfer.Globals.PathProgramData, Zendeza.Data.BackgroundTransfer.Globals.XmlSettingsFileName);
+    private readonly byte[] _saved;
+
+    public RealSettingsFile()
+    {
+        if (!File.Exists(Path)) return;
+        _saved = File.ReadAllBytes(Path);
+        File.Delete(Path);
+    }
+
+    public void Dispose()
+    {
+        if (_saved != null) File.WriteAllBytes(Path, _saved);
+        else File.Delete(Path);
     }
 }
 

@@ -11,22 +11,12 @@ using Zendeza.Domain.Transfer;
 /// </summary>
 public class InitializationTests : IDisposable
 {
-    private readonly string _path = Path.Combine(Globals.PathProgramData, Globals.XmlSettingsFileName);
-    private readonly byte[] _saved;
-
-    public InitializationTests()
-    {
-        if (File.Exists(_path))
-        {
-            _saved = File.ReadAllBytes(_path);
-            File.Delete(_path);
-        }
-    }
+    private readonly RealSettingsFile _file = new RealSettingsFile();
+    private string _path { get { return _file.Path; } }
 
     public void Dispose()
     {
-        if (_saved != null) File.WriteAllBytes(_path, _saved);
-        else File.Delete(_path);
+        _file.Dispose();
     }
 
     [Fact]
