@@ -131,7 +131,7 @@ public class ArchiveTests
             AddFindRemove(new StorageRepository(a), a, new Storage { Name = "DVD" }, e => e.ID, e => e.Name == "DVD");
             AddFindRemove(new HospitalDepartmentRepository(a), a, new HospitalDepartment { Name = "Pediatria" }, e => e.ID, e => e.Name == "Pediatria");
             AddFindRemove(new DoctorTechnicianRepository(a), a, new DoctorTechnician { FirstName = "Luca", LastName = "Neri" }, e => e.ID, e => e.LastName == "Neri");
-            AddFindRemove(new ExamFileTypeRepository(a), a, new ExamFileType { Type = "Video", Priority = 3 }, e => e.ID, e => e.Type == "Video");
+            AddFindRemove(new ExamFileTypeRepository(a), a, new ExamFileType { Type = "Photo", Priority = 3 }, e => e.ID, e => e.Type == "Photo");
             AddFindRemove(new PatientRepository(a), a, new Patient { FirstName = "Sara", LastName = "Gialli", BirthDate = new DateTime(1990, 1, 1) }, e => e.ID, e => e.LastName == "Gialli");
             AddFindRemove(new ExamFileRepository(a), a, new ExamFile { ExamID = examId, ExamFileTypeID = 4, PathLocal = "REP_9.pdf" }, e => e.ID, e => e.PathLocal == "REP_9.pdf");
         }

@@ -52,6 +52,7 @@ internal static class Fixtures
                 Insert(resource, "DoctorTechnician", "ID,Title,FirstName,LastName,IsDoctor,IsInternal", new object[] { 17, "Dr", "Anna", "Rossi", true, true });
                 Insert(resource, "ExamFileType", "Id,Type,\"Primary\",Priority,IsVisible,File_Exclude,Prefix,Extension",
                     new object[] { 1, "EEG", true, 1, true, false, "EEG", "trc" }, new object[] { 4, "Report", false, 5, true, false, "REP", "pdf" },
+                    new object[] { 5, "Video", false, 2, true, false, "VID", "avi" },
                     new object[] { 12, "PatMkr", false, 9, false, false, "MKR", "" });
             }
         }
