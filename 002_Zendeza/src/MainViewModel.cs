@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Common.Logging;
 
 using BackgroundTransferSetup.Helpers;
-using BackgroundTransferSetup.ViewModel;
 
 using Zendeza.Data.BackgroundTransfer;
 using Zendeza.Domain.Transfer;

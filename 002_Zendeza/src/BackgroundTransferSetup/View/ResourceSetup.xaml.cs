@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms.VisualStyles;
-using BackgroundTransferSetup.Utility;
-using BackgroundTransferSetup.Model;
-using BackgroundTransferSetup.Presenter;
 
 namespace BackgroundTransferSetup.View
 {

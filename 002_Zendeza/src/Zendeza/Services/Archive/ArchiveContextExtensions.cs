@@ -3,6 +3,7 @@ using System.Linq;
 using System.Linq.Expressions;
 
 using Zendeza.Data.Archive;
+using Zendeza.Data.BackgroundTransfer;
 using Zendeza.Domain.Core.Archive;
 
 
@@ -68,13 +69,13 @@ namespace Zendeza.Services.Archive
                 // A matching file is not enough. The owning exam must also have the same rv values
                 // and comment.
                 var exam1 = res.FirstOrDefault(e =>
-                    e.Exam.rv_1 == exam.rv_1 &&
-                    e.Exam.rv_2 == exam.rv_2 &&
-                    e.Exam.rv_3 == exam.rv_3 &&
-                    e.Exam.rv_4 == exam.rv_4 &&
-                    e.Exam.rv_5 == exam.rv_5 &&
-                    e.Exam.rv_6 == exam.rv_6 &&
-                    e.Exam.rv_7 == exam.rv_7 &&
+                    e.Exam.Flag1 == exam.Flag1 &&
+                    e.Exam.Flag2 == exam.Flag2 &&
+                    e.Exam.Flag3 == exam.Flag3 &&
+                    e.Exam.Flag4 == exam.Flag4 &&
+                    e.Exam.Flag5 == exam.Flag5 &&
+                    e.Exam.Flag6 == exam.Flag6 &&
+                    e.Exam.Flag7 == exam.Flag7 &&
                     e.Exam.Comment == exam.Comment
                 );
 

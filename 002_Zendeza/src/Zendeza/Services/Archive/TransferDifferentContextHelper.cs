@@ -42,14 +42,14 @@ namespace Zendeza.Services.Archive
                 // in the target, so its ID is set.
                 exam.PatientID = exam.Patient.ID;
                 exam.Code = examTmp.Code;
-                exam.rv_1 = examTmp.rv_1;
-                exam.rv_2 = examTmp.rv_2;
-                exam.rv_3 = examTmp.rv_3;
-                exam.rv_4 = examTmp.rv_4;
-                exam.rv_5 = examTmp.rv_5;
-                exam.rv_6 = examTmp.rv_6;
-                exam.rv_7 = examTmp.rv_7;
-                exam.rv_8 = examTmp.rv_8;
+                exam.Flag1 = examTmp.Flag1;
+                exam.Flag2 = examTmp.Flag2;
+                exam.Flag3 = examTmp.Flag3;
+                exam.Flag4 = examTmp.Flag4;
+                exam.Flag5 = examTmp.Flag5;
+                exam.Flag6 = examTmp.Flag6;
+                exam.Flag7 = examTmp.Flag7;
+                exam.IsTransferLocked = examTmp.IsTransferLocked;
                 exam.Marker = AddMarker(context, examTmp.Marker);
                 exam.MarkerID = exam.Marker.ID;
                 exam.Comment = examTmp.Comment;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Zendeza.Domain.Core.Extensions;
 
 namespace Zendeza.Domain.Core.Archive
 {
@@ -85,13 +84,13 @@ namespace Zendeza.Domain.Core.Archive
         {
             // resourcePath is logged before it is validated.
             log.TraceFormat("Ottengo il path completo del file..:{0}\\{1}", resourcePath, this.PathLocal);
-            if (resourcePath.IsNullOrEmpty())
+            if (String.IsNullOrEmpty(resourcePath))
             {
                 throw new ArgumentException("Parametro resourcePath non corretto o null");
             }
             // An empty PathLocal throws NotImplementedException, not ArgumentException, so callers
             // catching ArgumentException will not see it.
-            if (this.PathLocal.IsNullOrEmpty())
+            if (String.IsNullOrEmpty(this.PathLocal))
             {
                 throw new NotImplementedException("Exam.PathLocal non gestito qua, perchè l'esame non è ancora stato fissatto);");
             }
@@ -129,17 +128,17 @@ namespace Zendeza.Domain.Core.Archive
                 throw new ArgumentNullException("resource");
             }
             
-            if (resource.Description.IsNullOrEmpty())
+            if (String.IsNullOrEmpty(resource.Description))
             {
                 throw new ArgumentException("resource.Description");
             }
 
-            if (this.PathLocal.IsNullOrEmpty())
+            if (String.IsNullOrEmpty(this.PathLocal))
             {
                 throw new ArgumentException("ExamFile.PathLocal");
             }
 
-            if (this.UsedByResource.IsNullOrEmpty())
+            if (String.IsNullOrEmpty(this.UsedByResource))
             {
                 throw new ArgumentException("ExamFile.UsedByResource");
             }

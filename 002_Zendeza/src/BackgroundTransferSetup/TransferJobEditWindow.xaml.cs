@@ -1,0 +1,39 @@
+using System.Windows;
+using BackgroundTransferSetup.Helpers;
+using Zendeza.Domain.Transfer;
+using Zendeza.Domain.Transfer.Types;
+
+namespace BackgroundTransferSetup
+{
+    /// <summary>
+    /// Edits one transfer job and its resources; ShowDialog returns true on OK once the
+    /// destinations its transfer type uses are valid.
+    /// </summary>
+    public partial class TransferJobEditWindow : Window
+    {
+        private readonly TransferJob _job;
+
+        public TransferJobEditWindow(TransferJob job)
+        {
+            InitializeComponent();
+            _job = job;
+            DataContext = job;
+            TransferTypes.ItemsSource = new[] { TransferType.CopyToSecurityMoveToWorkingArea, TransferType.CopyToWorkingAreaMoveToSecurity, TransferType.MoveToWorkingArea };
+            Source.Content = new ResourceEditViewModel(job.SourceResource, ValidationTarget.SetSource);
+            Move.Content = new ResourceEditViewModel(job.DestResourceMove, ValidationTarget.SetTarget);
+            Copy.Content = new ResourceEditViewModel(job.DestResourceCopy, ValidationTarget.SetSource);
+        }
+
+        private void OnOk(object sender, RoutedEventArgs e)
+        {
+            string result;
+            if (!((ResourceEditViewModel)Move.Content).Validate(_job.SourceResource, out result)
+                || (_job.TransferType != TransferType.MoveToWorkingArea && !((ResourceEditViewModel)Copy.Content).Validate(_job.SourceResource, out result)))
+            {
+                MessageBox.Show(result, "", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+            DialogResult = true;
+        }
+    }
+}
