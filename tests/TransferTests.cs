@@ -74,7 +74,7 @@ public class TransferTests
             Assert.NotEqual(1, files[0].ID);
             Assert.All(files, f => Assert.True(File.Exists(f.GetFileFullPath(_copy))));
             Assert.Equal(new List<int> { files[2].ID }, new EegHeader4Helper().ReadVideoFileNumbers(files[0].GetFileFullPath(_copy)));
-            Assert.True(copy.Patient.Exams.SelectMany(e => e.ExamFiles).Any(f => f.ExamFileTypeID == 12 && f.UsedByResource == "Copy"));
+            Assert.Contains(copy.Patient.Exams.SelectMany(e => e.ExamFiles), f => f.ExamFileTypeID == 12 && f.UsedByResource == "Copy");
         }
         Assert.Equal(0, Fixtures.Count(_copy, "Exam", "TransferLocked = 1"));
     }
