@@ -20,4 +20,6 @@ mkdir -p "$(dirname "$settings")"
 if [ -f "$settings" ] && ! cmp -s "$settings" stubs/sample/ZendezaService.config; then cp "$settings" "$settings.bak"; fi
 cp stubs/sample/ZendezaService.config "$settings"
 export MONO_IOMAP=all
+# The service's event-log entries (its exception, start and stop), one file each.
+export MONO_EVENTLOG_TYPE="local:$PWD/out/eventlog"
 exec mono-service --no-daemon -l:"$PWD/out/BackgroundTransferService.lock" "$PWD/out/BackgroundTransferService/BackgroundTransferService.exe"

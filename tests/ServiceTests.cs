@@ -94,6 +94,8 @@ public class ServiceTests : IDisposable
     [Fact]
     public void LicenceIsNotActiveWithTheClientStandInAndNoCode()
     {
+        // The client stand-in is set up by Fixtures' static constructor, which this test alone would not run.
+        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Fixtures).TypeHandle);
         Assert.False(new Codec().IsActive(1));
         Assert.Equal(0, ActivationCodes.ParseActivationCode(null));
         Assert.Equal(0, ActivationCodes.ParseActivationCode(""));

@@ -77,6 +77,7 @@ public class TransferTests
             Assert.Contains(copy.Patient.Exams.SelectMany(e => e.ExamFiles), f => f.ExamFileTypeID == 12 && f.UsedByResource == "Copy");
         }
         Assert.Equal(0, Fixtures.Count(_copy, "Exam", "TransferLocked = 1"));
+        Assert.Empty(Directory.GetDirectories(_copy.PathResource, "Temp_*"));
     }
 
     [ArchiveFact]
@@ -86,6 +87,8 @@ public class TransferTests
         Assert.True(Process(request));
         Assert.True(request.MoveToWorkingAreaStageCompleted);
         AssertMovedInSourceArchive();
+        // No emptied folder of the exam is left on the source; a deleted root would throw here.
+        Assert.Empty(Directory.GetDirectories(_source.PathResource, "*", SearchOption.AllDirectories));
     }
 
     [ArchiveFact]

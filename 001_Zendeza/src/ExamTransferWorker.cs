@@ -44,15 +44,13 @@ internal sealed class ExamTransferWorker : IDisposable
                 transferRequest.Job.SourceResource.DatabaseName);
             return false;
         }
-        // The copy destination is tested only for these two transfer types, so the
-        // CopyToSecurityMoveToWorkingArea stage that writes to DestResourceCopy starts without
-        // this connection check.
+        // The copy destination is tested for the two transfer types that write to DestResourceCopy.
         if (transferRequest.Job.TransferType == TransferType.CopyToWorkingAreaMoveToSecurity ||
-            transferRequest.Job.TransferType == TransferType.Invalid)
+            transferRequest.Job.TransferType == TransferType.CopyToSecurityMoveToWorkingArea)
         {
             if (!ArchiveContext.TestConnection(transferRequest.Job.DestResourceCopy.ConnectionString))
             {
-                Log.DebugFormat("Cannot connect to source server {0}, database {1}. Check settings.", 
+                Log.DebugFormat("Cannot connect to copy destination server {0}, database {1}. Check settings.", 
                     transferRequest.Job.DestResourceCopy.ServerName,
                     transferRequest.Job.DestResourceCopy.DatabaseName);
                 return false;
@@ -208,7 +206,7 @@ internal sealed class ExamTransferWorker : IDisposable
                             }
                             break;
                         }
-                    // For Invalid and any other type no stage runs, but the exam is still unlocked
+                    // For any other type no stage runs, but the exam is still unlocked
                     // below and the request counts as done.
                     default:
                         {
@@ -312,8 +310,8 @@ internal sealed class ExamTransferWorker : IDisposable
         // queue and is tried again later.
         if (locations.Count() == 0) return false;
 
-        // Files are staged in a temp folder under the destination first. Each failure path below
-        // deletes that folder so partial copies are not left behind.
+        // Files are staged in a temp folder under the destination first. Each failure path below,
+        // and the success path after the commit, deletes that folder so no copy is left behind.
         string tempfolder = dest.GetTempResourceFolder(src.Description);
         var fileOperationTask = _actionHandler.CopyExamFileSystemToTempAsync(locations, src, tempfolder, progress, _cancellationTokenSource.Token);
 
@@ -396,6 +394,7 @@ internal sealed class ExamTransferWorker : IDisposable
                 
                 return false;
             }
+            Zendeza.Common.FileOperation.FileOperation.DeleteDirectory(tempfolder, true);
             return true;
         }
     }

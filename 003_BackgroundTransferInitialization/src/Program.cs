@@ -56,9 +56,11 @@ class Program
                     Logger.Info("Agent-Settings konnten nicht aktualisiert werden.");
                 }
             }
-            // This line also runs after an upgrade attempt, because it sits outside the version
-            // check.
-            Logger.Info("Aktualisierung der Agent-Settings nicht nötig.");
+            // Logged only when no upgrade ran.
+            else
+            {
+                Logger.Info("Aktualisierung der Agent-Settings nicht nötig.");
+            }
         }
         // Only a log entry; no share connection is opened or closed in this method.
         Logger.Info("Verbundung mit Netzlaufwerk aufheben.");

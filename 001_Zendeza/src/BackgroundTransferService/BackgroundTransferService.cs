@@ -33,9 +33,9 @@ namespace BackgroundTransferService
         }
 
         /// <summary>
-        /// A failure in creating or starting the server is logged and swallowed, so the service
-        /// still reports as started and the "started" entries are written even when no server is
-        /// running.
+        /// A failure in creating or starting the server is written to the event log and swallowed,
+        /// so the service still reports as started; the "started" entries are written only once
+        /// the server has started.
         /// </summary>
         protected override void OnStart(string[] args)
         {
@@ -44,13 +44,13 @@ namespace BackgroundTransferService
                 _log.Info("Starting background transfer service...");
                 _server = new TransferServer();
                 _server.Start();
+                _eventLog.WriteEntry("DMServer started...");
+                _log.Debug("DMServer started...");
             }
             catch (Exception ex)
             {
                 _eventLog.WriteEntry("Exception occured: " + ex, EventLogEntryType.Error);
             }
-            _eventLog.WriteEntry("DMServer started...");
-            _log.Debug("DMServer started...");
         }
 
         protected override void OnShutdown()

@@ -38,11 +38,22 @@ namespace Zendeza.Common.FileOperation
         }
 
         /// <summary>
-        /// Deletes the folder if it exists; without recursive a folder that is not empty throws.
+        /// With recursive, deletes the folder and everything in it. Without, deletes only the
+        /// empty folders below it, deepest first, and keeps the folder itself and every folder
+        /// that still holds a file; a folder that is not empty throws nothing.
         /// </summary>
         public static void DeleteDirectory(string path, bool recursive)
         {
-            if (Directory.Exists(path)) Directory.Delete(path, recursive);
+            if (!Directory.Exists(path)) return;
+            if (recursive)
+            {
+                Directory.Delete(path, true);
+                return;
+            }
+            foreach (var folder in Directory.GetDirectories(path, "*", SearchOption.AllDirectories).OrderByDescending(f => f.Length))
+            {
+                if (!Directory.EnumerateFileSystemEntries(folder).Any()) Directory.Delete(folder);
+            }
         }
 
         /// <summary>

@@ -195,8 +195,8 @@ namespace Zendeza.Services.Archive
 			}
 			try
 			{
-				// The folder itself is removed after its files; the meaning of the false argument
-				// is set by FileOperation.
+				// Then the folders left empty below the resource folder are removed; the resource
+				// folder itself stays.
 				FileOperation.DeleteDirectory(resourceFolder, false);
 			}
 			catch (Exception e2)

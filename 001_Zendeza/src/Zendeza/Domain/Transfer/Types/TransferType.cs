@@ -11,6 +11,5 @@ namespace Zendeza.Domain.Transfer.Types
 		CopyToSecurityMoveToWorkingArea = 0,
 		CopyToWorkingAreaMoveToSecurity = 1,
 		MoveToWorkingArea = 2,
-		Invalid = -1,
 	}
 }
