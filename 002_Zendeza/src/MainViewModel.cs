@@ -65,6 +65,8 @@ internal class MainViewModel : ViewModelBase, IScreen
         }
 
         GeneralSettingsSetupView = new GeneralSettingsViewModel(_dataContext.GeneralSettings);
+        // Its setters raise PropertyChanged only on a real change, and each one enables Save.
+        GeneralSettingsSetupView.PropertyChanged += (sender, args) => IsDirty = true;
         TransferJobListSetupView = new TransferJobListViewModel(_dataContext.TransferJobs);
 
         CommandExit = new RelayCommand(Exit);
@@ -84,7 +86,9 @@ internal class MainViewModel : ViewModelBase, IScreen
             // is shared and already holds its edits.
             _dataContext.TransferJobs.Clear();
             _dataContext.TransferJobs.AddRange(TransferJobListSetupView.TransferJobs);
-            _dataContext.Save();
+            // A file that could not be written (Save returns false) fails like an exception.
+            if (!_dataContext.Save())
+                throw new IOException("the settings file could not be written.");
             // Cleared only after a successful save; on failure the changes stay pending and Save
             // remains enabled.
             IsDirty = false;

@@ -130,6 +130,8 @@ internal class ResourceEditViewModel : ViewModelBase
             // Reached only when the dialog returns true; SelectedResource is used without a null
             // check here, unlike above.
             SelectedResource.PathResource = folderBrowserDialog.SelectedPath;
+            // Resource has no change notification, so the view reads the new folder on this event.
+            OnPropertyChanged("SelectedResource");
         }
     }
 

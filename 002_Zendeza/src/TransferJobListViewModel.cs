@@ -109,10 +109,11 @@ internal class TransferJobListViewModel : ViewModelBase
 
         duplicate.Name = "Duplicate of " + duplicate.Name;
 
-        // Unlike Add, Modify and Remove, this does not set MainViewModel.IsDirty, so Save stays
-        // disabled.
+        // Like Add, Modify and Remove, this sets MainViewModel.IsDirty, which enables Save.
         TransferJobs.Add(duplicate);
         SelectedJob = duplicate;
+
+        MainViewModel.IsDirty = true;
     }
 
     private bool ModifyCommand_CanExecute(object o)

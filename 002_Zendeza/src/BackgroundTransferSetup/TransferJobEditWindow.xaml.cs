@@ -19,16 +19,16 @@ namespace BackgroundTransferSetup
             _job = job;
             DataContext = job;
             TransferTypes.ItemsSource = new[] { TransferType.CopyToSecurityMoveToWorkingArea, TransferType.CopyToWorkingAreaMoveToSecurity, TransferType.MoveToWorkingArea };
-            Source.Content = new ResourceEditViewModel(job.SourceResource, ValidationTarget.SetSource);
-            Move.Content = new ResourceEditViewModel(job.DestResourceMove, ValidationTarget.SetTarget);
-            Copy.Content = new ResourceEditViewModel(job.DestResourceCopy, ValidationTarget.SetSource);
+            Source.DataContext = new ResourceEditViewModel(job.SourceResource, ValidationTarget.SetSource);
+            Move.DataContext = new ResourceEditViewModel(job.DestResourceMove, ValidationTarget.SetTarget);
+            Copy.DataContext = new ResourceEditViewModel(job.DestResourceCopy, ValidationTarget.SetSource);
         }
 
         private void OnOk(object sender, RoutedEventArgs e)
         {
             string result;
-            if (!((ResourceEditViewModel)Move.Content).Validate(_job.SourceResource, out result)
-                || (_job.TransferType != TransferType.MoveToWorkingArea && !((ResourceEditViewModel)Copy.Content).Validate(_job.SourceResource, out result)))
+            if (!((ResourceEditViewModel)Move.DataContext).Validate(_job.SourceResource, out result)
+                || (_job.TransferType != TransferType.MoveToWorkingArea && !((ResourceEditViewModel)Copy.DataContext).Validate(_job.SourceResource, out result)))
             {
                 MessageBox.Show(result, "", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;

@@ -12,7 +12,8 @@ namespace BackgroundTransferSetup.View
         public ResourceSetup()
         {
             // InitializeComponent creates both radio buttons. Their fields stay null until then,
-            // and the shared group name keeps only one checked.
+            // and their shared panel keeps only one checked. They have no group name, which would
+            // join them with the radio buttons of the other ResourceSetup views in the same window.
             this.InitializeComponent();
         }
     }
