@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using BackgroundTransferSetup.Helpers;
 using Zendeza.Domain.Transfer;
@@ -18,7 +19,7 @@ namespace BackgroundTransferSetup
             InitializeComponent();
             _job = job;
             DataContext = job;
-            TransferTypes.ItemsSource = new[] { TransferType.CopyToSecurityMoveToWorkingArea, TransferType.CopyToWorkingAreaMoveToSecurity, TransferType.MoveToWorkingArea };
+            TransferTypes.ItemsSource = Enum.GetValues(typeof(TransferType));
             Source.DataContext = new ResourceEditViewModel(job.SourceResource, ValidationTarget.SetSource);
             Move.DataContext = new ResourceEditViewModel(job.DestResourceMove, ValidationTarget.SetTarget);
             Copy.DataContext = new ResourceEditViewModel(job.DestResourceCopy, ValidationTarget.SetSource);

@@ -17,7 +17,7 @@ namespace BackgroundTransferSetup.Helpers
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return !(value is bool && (bool)value);
+            return Convert(value, targetType, parameter, culture);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Zendeza.Common.FileOperation
             }
             foreach (var folder in Directory.GetDirectories(path, "*", SearchOption.AllDirectories).OrderByDescending(f => f.Length))
             {
-                if (!Directory.EnumerateFileSystemEntries(folder).Any()) Directory.Delete(folder);
+                DeleteDirectoryIfEmpty(folder);
             }
         }
 
@@ -62,7 +62,11 @@ namespace Zendeza.Common.FileOperation
         /// </summary>
         public static void DeleteDirectoryFromFullPath(string fileFullPath)
         {
-            var folder = Path.GetDirectoryName(fileFullPath);
+            DeleteDirectoryIfEmpty(Path.GetDirectoryName(fileFullPath));
+        }
+
+        private static void DeleteDirectoryIfEmpty(string folder)
+        {
             if (Directory.Exists(folder) && !Directory.EnumerateFileSystemEntries(folder).Any())
                 Directory.Delete(folder);
         }
