@@ -46,9 +46,12 @@ public class ArchiveTests
         }
         using (var archive = new ArchiveContext(r.ConnectionString))
         {
-            new GenericRepository<Country>(archive).Update(new Country { ID = id, Name = "France" });
+            var repository = new GenericRepository<Country>(archive);
+            repository.Add(new Country { Name = "Spagna" });
+            repository.Update(new Country { ID = id, Name = "France" });
             archive.SaveChanges();
         }
+        Assert.Equal(1, Fixtures.Count(r, "Country", "Name = @p0", "Spagna"));
         using (var archive = new ArchiveContext(r.ConnectionString))
         {
             var repository = new GenericRepository<Country>(archive);
@@ -109,6 +112,8 @@ public class ArchiveTests
         var before = repository.GetAll().Count;
         repository.Add(entity);
         archive.SaveChanges();
+        repository.Update(entity);
+        archive.SaveChanges();
         Assert.Equal(before + 1, repository.GetAll().Count);
         Assert.Same(entity, repository.GetByID(id(entity)));
         Assert.Same(entity, repository.Find(match).Single());
@@ -165,6 +170,14 @@ public class ArchiveTests
             {
                 Assert.Throws<InvalidOperationException>(() => a.GetEqualsPatient(incoming));
             }
+            // A patient with no code is matched by name, not by the null code of another one.
+            Fixtures.Insert(r, "Patient", "FirstName,LastName,BirthDate,SexMale,Height,Weight,CityID,ProvinceID,CountryID,HospitalDepartmentID,DoctorTechnicianID,MarkerID,RecDate",
+                new object[] { "Luigi", "Verdi", new DateTime(1950, 1, 1), false, 0, 0, 1, 1, 1, 8, 17, 3, new DateTime(2026, 1, 1) });
+            using (var a = new ArchiveContext(r.ConnectionString))
+            {
+                Assert.Null(a.GetEqualsPatient(new Patient { FirstName = "Ugo", LastName = "Neri" }));
+            }
+            Assert.Equal(1, Fixtures.Count(r, "Patient", "FirstName = @p0", "Luigi"));
         }
         finally
         {

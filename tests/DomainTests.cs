@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using Zendeza.Data.BackgroundTransfer;
 using Zendeza.Domain.Core.Archive;
@@ -162,6 +165,10 @@ public class DomainTests
         helper.WriteVideoFileNumbers(path, new List<int>());
         Assert.Equal(new List<int> { 12, 20 }, helper.ReadVideoFileNumbers(path));
         Assert.Throws<ArgumentOutOfRangeException>(() => helper.WriteVideoFileNumbers(path, new List<int>(new int[1025])));
+        // A recording of 2 GB or more (sparse here) is not too small.
+        using (var stream = File.OpenWrite(path)) stream.SetLength(int.MaxValue + 1L);
+        Assert.Equal(new List<int> { 12, 20 }, helper.ReadVideoFileNumbers(path));
+        File.Delete(path);
     }
 
     [Theory]
@@ -180,5 +187,50 @@ public class DomainTests
         Assert.Contains(path, read.Message);
         Assert.Throws<InvalidDataException>(() => helper.WriteVideoFileNumbers(path, new List<int> { 1 }));
         Assert.Equal(before, File.ReadAllBytes(path));
+    }
+
+    [Fact]
+    public void PatientsWithTheCodeAsKeyMatchByCodeWhenBothHaveOneElseByName()
+    {
+        Globals.DbOptions.OptId1AsPrimaryKeyEnabled = true;
+        try
+        {
+            var coded = new Patient { FirstName = "Mario", LastName = "Bianchi", PatientCode1 = "C-1" };
+            Assert.Single(new[] { coded, new Patient { FirstName = "Marco", LastName = "Bianchi", PatientCode1 = "C-1" } }.Distinct());
+            Assert.Equal(new Patient { FirstName = "Mario", LastName = "Bianchi" }, coded);
+            Assert.NotEqual(new Patient { FirstName = "Ugo", LastName = "Verdi" }, new Patient { FirstName = "Mario", LastName = "Bianchi" });
+        }
+        finally
+        {
+            Globals.DbOptions.OptId1AsPrimaryKeyEnabled = false;
+        }
+    }
+
+    [Fact]
+    public void ExamFilesCompareAndHashTheirLengthOnlyWithANegativeDuration()
+    {
+        var date = new DateTime(2026, 3, 4);
+        var first = new ExamFile { Date = date, Duration = 0, FileLen = 10 };
+        var second = new ExamFile { Date = date, Duration = 0, FileLen = 20 };
+        Assert.Single(new[] { first, second }.Distinct());
+        first.Duration = second.Duration = -1;
+        Assert.Equal(2, new[] { first, second }.Distinct().Count());
+    }
+
+    [Fact]
+    public async Task MoveFromTempOntoADestinationFileOfTheSameLengthKeepsItAndDropsTheTempCopy()
+    {
+        var file = new ExamFile { PathLocal = Path.Combine("TwRemExams", "Patient_1", "REP_3.pdf") };
+        var temp = Fixtures.NewFolder("temp");
+        var dest = ValidResource("Dest");
+        dest.PathResource = Fixtures.NewFolder("dest");
+        foreach (var folder in new[] { temp, dest.PathResource })
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file.GetFileFullPath(folder)));
+            File.WriteAllText(file.GetFileFullPath(folder), "report");
+        }
+        Assert.True(await new TransferProcessor().MoveExamFileSystemFromTempAsync(new List<ExamFile> { file }, temp, dest, null, CancellationToken.None));
+        Assert.Equal("report", File.ReadAllText(file.GetFileFullPath(dest)));
+        Assert.False(File.Exists(file.GetFileFullPath(temp)));
     }
 }

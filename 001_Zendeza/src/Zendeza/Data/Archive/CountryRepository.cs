@@ -82,9 +82,9 @@ namespace Zendeza.Data.Archive
         /// <param name="country">Обновляемая страна</param>
         public void Update(Country country)
         {
-            // The entity is attached in the Added state, so saving produces an insert, not an
-            // update of the existing row.
-            this._archiveContext.Countries.Add(country);
+            // The entity is attached (if detached) in the Modified state, so saving updates the
+            // existing row.
+            this._archiveContext.Entry(country).State = EntityState.Modified;
         }
 
         /// <summary>

@@ -82,9 +82,8 @@ namespace Zendeza.Data.Archive
         /// <param name="doctorTechnican">Обновляемые данные врача или техника</param>
         public void Update(DoctorTechnician doctorTechnican)
         {
-            // Marks the record as Added, so on save it is inserted as a new row and does not
-            // change the stored one.
-            this._archiveContext.DoctorTechnicians.Add(doctorTechnican);
+            // Marks the record as Modified, so on save the stored row takes its values.
+            this._archiveContext.Entry(doctorTechnican).State = EntityState.Modified;
         }
 
         /// <summary>

@@ -79,8 +79,8 @@ namespace Zendeza.Data.Archive
         /// <param name="examFile">Обновляемый файл исследования</param>
         public void Update(ExamFile examFile)
         {
-            // Staged as Added, so saving inserts a new row instead of updating the existing one.
-            this._archiveContext.ExamFiles.Add(examFile);
+            // Staged as Modified, so saving updates the existing row.
+            this._archiveContext.Entry(examFile).State = EntityState.Modified;
         }
 
         /// <summary>

@@ -78,8 +78,8 @@ namespace Zendeza.Data.Archive
         /// <param name="examFileType">Обновляемый тип файлов</param>
         public void Update(ExamFileType examFileType)
         {
-            // Staged as Added, so saving inserts the object as a new row rather than updating it.
-            this._archiveContext.ExamFileTypes.Add(examFileType);
+            // Staged as Modified, so saving updates the existing row.
+            this._archiveContext.Entry(examFileType).State = EntityState.Modified;
         }
 
         /// <summary>

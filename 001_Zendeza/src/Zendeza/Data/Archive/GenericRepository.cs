@@ -108,7 +108,8 @@ namespace Zendeza.Data.Archive
                 this.entitySet.Add(entity);
 
                 //Перебор объектов ДШ
-                foreach (var detachedEntry in this._archiveContext.ChangeTracker.Entries<T>())
+                // Only this entity's entry; other entries, such as pending inserts, keep their state.
+                foreach (var detachedEntry in this._archiveContext.ChangeTracker.Entries<T>().Where(e => e.Entity == entity))
                 {
                     //Перевод объекта в состояние "Изменён" 
                     detachedEntry.State = System.Data.Entity.EntityState.Modified;

@@ -79,9 +79,8 @@ namespace Zendeza.Data.Archive
         /// <param name="hospitalDepartment">Обновляемые данные отделения больницы</param>
         public void Update(HospitalDepartment hospitalDepartment)
         {
-            // Staged as Added, so saving inserts a duplicate row instead of updating the existing
-            // one.
-            this._archiveContext.HospitalDepartments.Add(hospitalDepartment);
+            // Staged as Modified, so saving updates the existing row.
+            this._archiveContext.Entry(hospitalDepartment).State = EntityState.Modified;
         }
 
         /// <summary>

@@ -38,9 +38,8 @@ namespace Zendeza.Data.Archive
 
         public void Update(Marker t)
         {
-            // Add marks the entity as new, so saving inserts a row instead of updating the
-            // existing one.
-            this._archiveContext.Markers.Add(t);
+            // Marks the entity as Modified, so saving updates the existing row.
+            this._archiveContext.Entry(t).State = System.Data.Entity.EntityState.Modified;
         }
 
         public void Remove(Marker t)

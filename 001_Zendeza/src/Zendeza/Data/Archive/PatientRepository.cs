@@ -43,9 +43,9 @@ namespace Zendeza.Data.Archive
 
         public void Update(Patient patient)
         {
-            // Add attaches the patient in the Added state, so the next save issues an INSERT for
-            // this ID, not an UPDATE.
-            this._archiveContext.Patients.Add(patient);
+            // The patient is attached in the Modified state, so the next save issues an UPDATE for
+            // this ID.
+            this._archiveContext.Entry(patient).State = System.Data.Entity.EntityState.Modified;
         }
 
         public void Remove(Patient patient)

@@ -41,7 +41,7 @@ namespace Zendeza.Data.Archive
 
         public void Update(Province t)
         {
-            archiveContext.Provinces.Add(t);
+            archiveContext.Entry(t).State = System.Data.Entity.EntityState.Modified;
         }
 
         public void Remove(Province t)

@@ -40,7 +40,7 @@ namespace Zendeza.Data.Archive
 
         public void Update(Storage t)
         {
-            archiveContext.Storages.Add(t);
+            archiveContext.Entry(t).State = System.Data.Entity.EntityState.Modified;
         }
 
         public void Remove(Storage t)

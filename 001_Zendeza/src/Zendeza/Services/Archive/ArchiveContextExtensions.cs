@@ -40,7 +40,7 @@ namespace Zendeza.Services.Archive
         {
             // With the option on and a non-empty code, PatientCode1 is the identity; otherwise
             // matching falls back to first name, last name and birth date only.
-            if (Globals.DbOptions.OptId1AsPrimaryKeyEnabled && (patient.PatientCode1 != string.Empty))
+            if (Globals.DbOptions.OptId1AsPrimaryKeyEnabled && !string.IsNullOrEmpty(patient.PatientCode1))
             {
                 var patients = archiveContext.Patients.Where(t => t.PatientCode1 == patient.PatientCode1).ToList();
                 if (patients.Count == 0)

@@ -125,9 +125,8 @@ namespace Zendeza.Services.Archive
                 {
                     using (var br = new BinaryReader(fs))
                     {
-                        // Casting the length to int would overflow for files above 2 GB; files
-                        // under 6144 bytes are rejected before any fixed-position read.
-                        var length = (int)br.BaseStream.Length;
+                        // Files under 6144 bytes are rejected before any fixed-position read.
+                        var length = br.BaseStream.Length;
                         if (length < 6144)
                             throw new InvalidDataException(Properties.Resources.MsgInvalidHeaderStructure);
                         br.BaseStream.Position = 175;

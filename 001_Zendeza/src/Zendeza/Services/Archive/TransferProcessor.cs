@@ -224,15 +224,15 @@ namespace Zendeza.Services.Archive
 					destFullPath
 				});
 				// A destination file of the same length is taken as already moved, so the temp
-				// copy is cleaned up and the rename is skipped, which lets an interrupted transfer
-				// be retried.
+				// copy is deleted, the destination file kept and the rename skipped, which lets an
+				// interrupted transfer be retried.
 				if (FileOperation.ExistSameLengthFile(sourceFullPath, destFullPath))
 				{
 					TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(26906), new object[]
 					{
 						destFullPath
 					});
-					FileOperation.DeleteDirectoryFromFullPath(destFullPath);
+					File.Delete(sourceFullPath);
 					result = true;
 				}
 				else

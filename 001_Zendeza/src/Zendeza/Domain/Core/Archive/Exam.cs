@@ -341,13 +341,14 @@ namespace Zendeza.Domain.Core.Archive
             if (!this.Patient.Equals(other.Patient)) return false;
 
             // Files are matched by value, not by ID; with equal counts each file here must have an
-            // equal partner in the other exam, though two of ours may match the same one.
+            // equal partner in the other exam, and each file there one here.
             if (this.ExamFiles.Count != other.ExamFiles.Count) return false;
             foreach (var thisfile in this.ExamFiles)
             {
                 ExamFile thatfile = other.ExamFiles.FirstOrDefault(t => thisfile.Equals(t));
                 if (thatfile == null) return false;
             }
+            if (other.ExamFiles.Any(thatfile => !this.ExamFiles.Any(thisfile => thatfile.Equals(thisfile)))) return false;
             return true;
         }
 

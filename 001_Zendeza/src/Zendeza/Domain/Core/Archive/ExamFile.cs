@@ -438,17 +438,17 @@ namespace Zendeza.Domain.Core.Archive
                     return false;
                 }
             }
-            // The related Technician, Doctor, ReqDoctor and HospitalDepartment must be loaded; a
-            // null one on this side throws.
-            if (!this.Technician.Equals(other.Technician)) return false;
-            if (!this.Doctor.Equals(other.Doctor)) return false;
-            if (!this.ReqDoctor.Equals(other.ReqDoctor)) return false;
-            if (!this.HospitalDepartment.Equals(other.HospitalDepartment)) return false;
+            // The related Technician, Doctor, ReqDoctor and HospitalDepartment are compared by
+            // value; two null ones match.
+            if (!Equals(this.Technician, other.Technician)) return false;
+            if (!Equals(this.Doctor, other.Doctor)) return false;
+            if (!Equals(this.ReqDoctor, other.ReqDoctor)) return false;
+            if (!Equals(this.HospitalDepartment, other.HospitalDepartment)) return false;
 
             if (this.ExamFileTypeID == other.ExamFileTypeID)
             {
                 // For these two types the path from the first backslash on must also match, which
-                // ignores the leading segment.
+                // ignores the leading segment; a path without one is compared whole.
                 if (this.ExamFileTypeID == 122 || this.ExamFileTypeID == 123)
                 {
                     try
@@ -465,7 +465,10 @@ namespace Zendeza.Domain.Core.Archive
                                 return false;
                         }
                     }
-                    catch (Exception) { }
+                    catch (Exception)
+                    {
+                        if (this.PathLocal != other.PathLocal || this.PathArchive != other.PathArchive) return false;
+                    }
                 }
             }
 
@@ -498,9 +501,9 @@ namespace Zendeza.Domain.Core.Archive
                     result = (result * 23) + this.Comment.GetHashCode();
 
                 result = (result * 23) + this.Duration.GetHashCode();
-                // FileLen is always hashed, while Equals compares it only when Duration is
-                // negative.
-                result = (result * 23) + this.FileLen.GetHashCode();
+                // FileLen is hashed only when Duration is negative, as Equals compares it.
+                if (this.Duration < 0)
+                    result = (result * 23) + this.FileLen.GetHashCode();
 
                 if (this.Technician != null)
                     result = (result * 23) + this.Technician.GetHashCode();

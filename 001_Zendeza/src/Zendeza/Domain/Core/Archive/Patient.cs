@@ -74,9 +74,8 @@ namespace Zendeza.Domain.Core.Archive
 
         public override string ToString()
         {
-            // A null Title is not equal to "", so it still takes the title branch and the result
-            // starts with a space.
-            return (this.Title != "" ? Title + " " : "") + FirstName + " " + LastName;
+            // A null or empty Title is left out.
+            return (!string.IsNullOrEmpty(this.Title) ? Title + " " : "") + FirstName + " " + LastName;
         }
 
 
@@ -171,9 +170,8 @@ namespace Zendeza.Domain.Core.Archive
             //Check whether the compared object is null. 
             if (other == null) return false;
 
-            // A null code is not equal to string.Empty, so a null PatientCode1 still takes this
-            // branch.
-            if (this.hasPatientCode1AsPrimaryKey && this.PatientCode1 != string.Empty && other.PatientCode1 != string.Empty)
+            // A null or empty code on either side falls through to the name and birth date check.
+            if (this.hasPatientCode1AsPrimaryKey && !string.IsNullOrEmpty(this.PatientCode1) && !string.IsNullOrEmpty(other.PatientCode1))
             {
                 return this.PatientCode1 == other.PatientCode1;
             }
@@ -204,14 +202,15 @@ namespace Zendeza.Domain.Core.Archive
         }
 
         /// <summary>
-        /// Hashes only names and birth date, so two patients equal by PatientCode1 but with
-        /// different names get different hashes. That breaks hashed lookups such as Distinct or
-        /// dictionaries when the option is on.
+        /// Hashes names and birth date. With the option on, Equals matches by PatientCode1 or, when
+        /// a code is missing, by names, so only one hash for all patients agrees with it.
         /// </summary>
         public override int GetHashCode()
         {
             int hashCode = 17;
 
+            if (this.hasPatientCode1AsPrimaryKey)
+                return hashCode;
             if (FirstName != null)
                 hashCode = hashCode * 23 + FirstName.GetHashCode();
             if (LastName != null)
