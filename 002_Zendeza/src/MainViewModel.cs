@@ -155,8 +155,9 @@ internal class MainViewModel : ViewModelBase, IScreen
             }
             else if (answer == DialogResult.Yes)
             {
-                // If this save fails, closing goes ahead anyway and the changes are lost.
+                // If this save fails, the changes are still pending and closing is cancelled.
                 Save(this);
+                cancel = IsDirty;
             }
         }
 
@@ -177,7 +178,7 @@ internal class MainViewModel : ViewModelBase, IScreen
     {
         try
         {
-            ServiceController service = new ServiceController(serviceName);
+            using ServiceController service = new ServiceController(serviceName);
             TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 
             if (service.Status == ServiceControllerStatus.Running)

@@ -364,9 +364,10 @@ internal class ResourceEditViewModel : ViewModelBase
         }
         catch (Exception e)
         {
-            // An unexpected exception is written to the result text but still falls through to
-            // return true.
+            // An unexpected exception is written to the result text and fails the validation.
             resultStringBuilder.AppendLine("    >>> Une exception a été générée lors de la vérification des identifiants : " + e.Message);
+            result = resultStringBuilder.ToString();
+            return false;
         }
 
         result = resultStringBuilder.ToString();

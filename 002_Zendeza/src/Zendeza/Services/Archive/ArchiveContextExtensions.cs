@@ -99,7 +99,7 @@ namespace Zendeza.Services.Archive
             // A match by record code is used only when the option is on and the code is not empty.
             // Otherwise a read-only match by first name, last name and birth date is used, taking
             // the first hit.
-            if (Globals.DbOptions.OptId1AsPrimaryKeyEnabled && patient.PatientCode1 != string.Empty)
+            if (Globals.DbOptions.OptId1AsPrimaryKeyEnabled && !string.IsNullOrEmpty(patient.PatientCode1))
             {
                 // Cerco il soggetto per RM, essendo univoco (PatientCode1)
                 var patientFoundEnum = archiveContext.Patients.Where(p =>

@@ -168,7 +168,7 @@ namespace Zendeza.Services.Archive
                     using (BinaryReader reader = new BinaryReader(stream))
                     {
                         // Check whether the file size is correct.
-                        int size = (int)reader.BaseStream.Length;
+                        long size = reader.BaseStream.Length;
                         // 0x1800 is 6144 bytes, which covers every fixed header offset read below.
                         if (size < 0x1800)
                         {

@@ -9,7 +9,7 @@ namespace Zendeza.Services.Archive
 {
     /// <summary>
     /// Copies an exam and its files into the target context. Each linked lookup record is matched
-    /// in the target by its natural key and reused, or added and saved at once, so its
+    /// in the target by its natural key and reused, or a copy is added and saved at once, so its
     /// store-generated ID is ready before the next step copies it into a foreign key.
     /// </summary>
     public static class TransferDifferentContextHelper
@@ -138,9 +138,11 @@ namespace Zendeza.Services.Archive
             }
             else
             {
-                // The incoming instance itself is added to this context rather than a copy, so its
-                // key values are the ones the target store assigns on save.
-                context.ExamFileTypes.Add(examFileType);
+                // A copy of the incoming instance is added, so the source row stays with its own
+                // context and the copy's key is the one the target store assigns on save.
+                examFileType = context.ExamFileTypes.Add(new ExamFileType { Type = examFileType.Type, Primary = examFileType.Primary,
+                    Priority = examFileType.Priority, IsVisible = examFileType.IsVisible, File_Exclude = examFileType.File_Exclude,
+                    File_App = examFileType.File_App, Prefix = examFileType.Prefix, Extension = examFileType.Extension });
                 context.SaveChanges();
             }
 
@@ -165,7 +167,7 @@ namespace Zendeza.Services.Archive
             }
             else
             {
-                context.Storages.Add(storage);
+                storage = context.Storages.Add(new Storage { Name = storage.Name });
                 context.SaveChanges();
             }
 
@@ -247,7 +249,8 @@ namespace Zendeza.Services.Archive
             }
             else
             {
-                context.DoctorTechnicians.Add(doctorTechnician);
+                doctorTechnician = context.DoctorTechnicians.Add(new DoctorTechnician { Title = doctorTechnician.Title, FirstName = doctorTechnician.FirstName,
+                    LastName = doctorTechnician.LastName, IsDoctor = doctorTechnician.IsDoctor, IsInternal = doctorTechnician.IsInternal });
                 context.SaveChanges();
             }
 
@@ -269,7 +272,7 @@ namespace Zendeza.Services.Archive
             }
             else
             {
-                context.Markers.Add(marker);
+                marker = context.Markers.Add(new Marker { Name = marker.Name });
                 context.SaveChanges();
             }
             return marker;
@@ -290,7 +293,7 @@ namespace Zendeza.Services.Archive
             }
             else
             {
-                context.HospitalDepartments.Add(hospitalDepartment);
+                hospitalDepartment = context.HospitalDepartments.Add(new HospitalDepartment { Name = hospitalDepartment.Name });
                 context.SaveChanges();
             }
             return hospitalDepartment;
@@ -309,7 +312,7 @@ namespace Zendeza.Services.Archive
             }
             else
             {
-                context.Countries.Add(country);
+                country = context.Countries.Add(new Country { Name = country.Name });
                 context.SaveChanges();
             }
             return country;
@@ -328,7 +331,7 @@ namespace Zendeza.Services.Archive
             }
             else
             {
-                context.Provinces.Add(country);
+                country = context.Provinces.Add(new Province { Name = country.Name });
                 context.SaveChanges();
             }
             return country;
@@ -347,7 +350,7 @@ namespace Zendeza.Services.Archive
             }
             else
             {
-                context.Cities.Add(country);
+                country = context.Cities.Add(new City { Name = country.Name });
                 context.SaveChanges();
             }
             return country;

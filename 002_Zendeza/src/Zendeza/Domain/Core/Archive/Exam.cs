@@ -145,7 +145,7 @@ namespace Zendeza.Domain.Core.Archive
             // With no files the date shown is DateTime.MinValue.
             if (this.ExamFiles.Count > 0)
                 date = this.ExamFiles.First().Date;
-            String mess = String.Format("[Paziente {0} su data {2}]",
+            String mess = String.Format("[Esame {0}, Paziente {1} su data {2}]",
                 this.ID.ToString(),
                 (this.Patient != null ? this.Patient.ToString() : "BONO]"),
                 date.ToString());
@@ -281,8 +281,8 @@ namespace Zendeza.Domain.Core.Archive
             if (!this.Patient.Equals(other.Patient))
                 return false;
 
-            // Counts must match, then every file here must have an equal file in other. Files are
-            // compared by content, not by ID.
+            // Counts must match, then every file here must have an equal file in other and every
+            // file there one here. Files are compared by content, not by ID.
             if (this.ExamFiles.Count != other.ExamFiles.Count)
                 return false;
 
@@ -295,6 +295,9 @@ namespace Zendeza.Domain.Core.Archive
                     return false;
                 }
             }
+
+            if (other.ExamFiles.Any(ef2 => !this.ExamFiles.Any(ef1 => ef2.Equals(ef1))))
+                return false;
 
             return true;
         }

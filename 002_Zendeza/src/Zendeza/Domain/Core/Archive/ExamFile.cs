@@ -379,17 +379,17 @@ namespace Zendeza.Domain.Core.Archive
                     return false;
             }
             
-            // These four navigation properties must be loaded on this file.
-            if (!this.Technician.Equals(other.Technician))
+            // These four navigation properties are compared by value; two null ones match.
+            if (!Equals(this.Technician, other.Technician))
                 return false;
 
-            if (!this.Doctor.Equals(other.Doctor))
+            if (!Equals(this.Doctor, other.Doctor))
                 return false;
 
-            if (!this.ReqDoctor.Equals(other.ReqDoctor))
+            if (!Equals(this.ReqDoctor, other.ReqDoctor))
                 return false;
 
-            if (!this.HospitalDepartment.Equals(other.HospitalDepartment))
+            if (!Equals(this.HospitalDepartment, other.HospitalDepartment))
                 return false;
 
             if (this.ExamFileTypeID == other.ExamFileTypeID)
@@ -397,8 +397,8 @@ namespace Zendeza.Domain.Core.Archive
                 if (this.ExamFileTypeID == 122
                     || this.ExamFileTypeID == 123)
                 {
-                    // A path without a backslash, or a null path on other, throws inside the try.
-                    // The exception is swallowed, so that check counts as matching.
+                    // A path without a backslash, or a null path on other, throws inside the try;
+                    // the paths are then compared whole.
                     try
                     {
                         if (this.PathLocal != string.Empty)
@@ -417,6 +417,8 @@ namespace Zendeza.Domain.Core.Archive
                     }
                     catch (Exception)
                     {
+                        if (this.PathLocal != other.PathLocal || this.PathArchive != other.PathArchive)
+                            return false;
                     }
                 }
             }
@@ -450,7 +452,11 @@ namespace Zendeza.Domain.Core.Archive
                 }
 
                 hash = hash * 23 + this.Duration.GetHashCode();
-                hash = hash * 23 + this.FileLen.GetHashCode();
+                // FileLen counts only when Duration is negative, as in Equals.
+                if (this.Duration < 0)
+                {
+                    hash = hash * 23 + this.FileLen.GetHashCode();
+                }
 
                 if (this.Technician != null)
                 {
