@@ -33,9 +33,9 @@ namespace BackgroundTransferService
         }
 
         /// <summary>
-        /// A failure in creating or starting the server is written to the event log and swallowed,
-        /// so the service still reports as started; the "started" entries are written only once
-        /// the server has started.
+        /// A failure in creating or starting the server is written to the event log and rethrown,
+        /// so the service reports that it failed to start; the "started" entries are written only
+        /// once the server has started.
         /// </summary>
         protected override void OnStart(string[] args)
         {
@@ -50,6 +50,7 @@ namespace BackgroundTransferService
             catch (Exception ex)
             {
                 _eventLog.WriteEntry("Exception occured: " + ex, EventLogEntryType.Error);
+                throw;
             }
         }
 

@@ -57,8 +57,11 @@ namespace Zendeza.Data.Archive
         /// <returns>Query Data Table</returns>
         public DataTable CreateQueryDataTable(string query)
         {
-            OleDbDataAdapter dataAdapter = new OleDbDataAdapter(query, ConnectionString);
-            OleDbCommandBuilder cmdBuilder = new OleDbCommandBuilder(dataAdapter);
+            // The adapter, its command and connection and the builder are disposed on return.
+            using OleDbDataAdapter dataAdapter = new OleDbDataAdapter(query, ConnectionString);
+            using OleDbCommand command = dataAdapter.SelectCommand;
+            using OleDbConnection connection = command.Connection;
+            using OleDbCommandBuilder cmdBuilder = new OleDbCommandBuilder(dataAdapter);
             DataTable queryResult = new DataTable();
 
             // Fill opens the connection and closes it again after reading.
