@@ -165,16 +165,12 @@ public class ArchiveTests
             }
             Assert.Equal(1, Fixtures.Count(r, "Patient", "FirstName = @p0", "Marco"));
             Fixtures.Insert(r, "Patient", "FirstName,LastName,BirthDate,SexMale,Height,Weight,CityID,ProvinceID,CountryID,HospitalDepartmentID,DoctorTechnicianID,MarkerID,RecDate,PatientCode1",
-                new object[] { "Altro", "Bianchi", new DateTime(1950, 1, 1), false, 0, 0, 1, 1, 1, 8, 17, 3, new DateTime(2026, 1, 1), "C-1" });
+                new object[] { "Altro", "Bianchi", new DateTime(1950, 1, 1), false, 0, 0, 1, 1, 1, 8, 17, 3, new DateTime(2026, 1, 1), "C-1" },
+                new object[] { "Luigi", "Verdi", new DateTime(1950, 1, 1), false, 0, 0, 1, 1, 1, 8, 17, 3, new DateTime(2026, 1, 1), DBNull.Value });
             using (var a = new ArchiveContext(r.ConnectionString))
             {
                 Assert.Throws<InvalidOperationException>(() => a.GetEqualsPatient(incoming));
-            }
-            // A patient with no code is matched by name, not by the null code of another one.
-            Fixtures.Insert(r, "Patient", "FirstName,LastName,BirthDate,SexMale,Height,Weight,CityID,ProvinceID,CountryID,HospitalDepartmentID,DoctorTechnicianID,MarkerID,RecDate",
-                new object[] { "Luigi", "Verdi", new DateTime(1950, 1, 1), false, 0, 0, 1, 1, 1, 8, 17, 3, new DateTime(2026, 1, 1) });
-            using (var a = new ArchiveContext(r.ConnectionString))
-            {
+                // A patient with no code is matched by name, not by the null code of another one.
                 Assert.Null(a.GetEqualsPatient(new Patient { FirstName = "Ugo", LastName = "Neri" }));
             }
             Assert.Equal(1, Fixtures.Count(r, "Patient", "FirstName = @p0", "Luigi"));
