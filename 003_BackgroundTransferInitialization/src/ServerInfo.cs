@@ -5,9 +5,16 @@ class ServerInfo
 {
     private string _host;
     private string _path;
+
     public string Host
     {
-        get { 
-return _host; } private set { _host = value; } } public string Path { get { 
-return _path; } private set { _path = value; } }
+        get { return _host; }
+        private set { _host = value; }
+    }
+
+    public string Path
+    {
+        get { return _path; }
+        private set { _path = value; }
+    }
 }
