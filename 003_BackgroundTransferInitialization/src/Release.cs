@@ -13,7 +13,7 @@ internal class Release : IEquatable<Release>
     private static readonly ILog Logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
     private int _majorVersion;
     private int _minorVersion;
-    private ExamRecord _product;
+    private Product _product;
     private ICollection<ReleaseFile> _files;
     private string _name;
     private bool _isPublished;
@@ -36,7 +36,7 @@ internal class Release : IEquatable<Release>
     /// <summary>
     /// Virtual navigation properties let Entity Framework load related rows lazily.
     /// </summary>
-    public virtual ExamRecord Product { get; set; }
+    public virtual Product Product { get; set; }
     public virtual ICollection<ReleaseFile> Files { get; set; }
     public string Name { get; set; }
     public bool IsPublished { get; set; }

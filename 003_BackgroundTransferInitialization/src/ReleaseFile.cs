@@ -16,7 +16,7 @@ internal class ReleaseFile : IEquatable<ReleaseFile>
     /// A null ParentId means the file has no parent.
     /// </summary>
     private int? _parentId;
-    private CodeLabel _vendor;
+    private Vendor _vendor;
     private bool _isCompressed;
     private int _length;
     private Device _device;
@@ -40,7 +40,7 @@ internal class ReleaseFile : IEquatable<ReleaseFile>
     public int RetryCount { get; set; }
     public virtual Release Release { get; set; }
     public int? ParentId { get; set; }
-    public virtual CodeLabel Vendor { get; set; }
+    public virtual Vendor Vendor { get; set; }
     public bool IsCompressed { get; set; }
     /// <summary>
     /// Length is an int, so values above 2,147,483,647 do not fit.

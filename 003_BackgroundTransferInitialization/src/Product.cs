@@ -1,6 +1,6 @@
 /// <summary>
 /// Entity of the transfer model named by TransferContext; it declares no members of its own.
 /// </summary>
-internal class ExamRecord
+internal class Product
 {
 }
