@@ -11,13 +11,12 @@ class Program
     {
         // This is the program's own assembly version, logged as the last settings version; the
         // comparison below never uses it.
-        var lastVersion = Assembly.GetExecutingAssembly().GetName().Version;
+        var programVersion = Assembly.GetExecutingAssembly().GetName().Version;
         var backgroundTransferSetting = new BackgroundTransferSettings();
-        Version currentVersion;
 
         string directory = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-        Logger.InfoFormat("LastSettingsVersion: {0}, ProgramDirectory: {1}", lastVersion, directory);
+        Logger.InfoFormat("LastSettingsVersion: {0}, ProgramDirectory: {1}", programVersion, directory);
 
         // An absent settings file leads to creation; a present one leads to the version
         // comparison, never both.
@@ -38,7 +37,7 @@ class Program
         else
         {
             var settingsVersion = backgroundTransferSetting.GetLastVersion();
-            currentVersion = backgroundTransferSetting.GetCurrentVersion();
+            var currentVersion = backgroundTransferSetting.GetCurrentVersion();
 
             Logger.InfoFormat("Version in BackgroundTransfer-Settings: {0}, Version in neuer Settings: {1}", settingsVersion, currentVersion);
 
