@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Zendeza.Domain.Core.Archive.Types;
 
 namespace Zendeza.Domain.Core.Archive
 {
@@ -390,9 +391,9 @@ namespace Zendeza.Domain.Core.Archive
         {
             switch (this.ExamFileTypeID)
             {
-                case 1:
-                case 30:
-                case 90:
+                case (int)ExamFileTypeId.EegTrace:
+                case (int)ExamFileTypeId.Weeg:
+                case (int)ExamFileTypeId.Ambulatory:
                     return true;
                 default:
                     return false;
@@ -403,18 +404,18 @@ namespace Zendeza.Domain.Core.Archive
         {
             switch (this.ExamFileTypeID)
             {
-                case 121:
-                case 122:
-                case 123:
-                case 124:
-                case 125:
-                case 126:
-                case 127:
-                case 128:
-                case 129:
-                case 130:
-                case 131:
-                case 132:
+                case (int)ExamFileTypeId.PersystLay:
+                case (int)ExamFileTypeId.PersystAr:
+                case (int)ExamFileTypeId.PersystRaw:
+                case (int)ExamFileTypeId.PersystAf1:
+                case (int)ExamFileTypeId.PersystAf2:
+                case (int)ExamFileTypeId.PersystMmx:
+                case (int)ExamFileTypeId.PersystIndx:
+                case (int)ExamFileTypeId.PersystMg2NtfXml:
+                case (int)ExamFileTypeId.PersystMg2Xml:
+                case (int)ExamFileTypeId.PersystMg2:
+                case (int)ExamFileTypeId.PersystSd4:
+                case (int)ExamFileTypeId.PersystPreset:
                     return true;
                 default:
                     return false;
@@ -449,7 +450,7 @@ namespace Zendeza.Domain.Core.Archive
             {
                 // For these two types the path from the first backslash on must also match, which
                 // ignores the leading segment; a path without one is compared whole.
-                if (this.ExamFileTypeID == 122 || this.ExamFileTypeID == 123)
+                if (this.ExamFileTypeID == (int)ExamFileTypeId.PersystAr || this.ExamFileTypeID == (int)ExamFileTypeId.PersystRaw)
                 {
                     try
                     {
