@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Zendeza.Domain.Core.Archive.Types;
 
 namespace Zendeza.Domain.Core.Archive
 {
@@ -318,9 +319,9 @@ namespace Zendeza.Domain.Core.Archive
             // Matching is by ExamFileTypeID, so ExamFileType need not be loaded.
             switch (this.ExamFileTypeID)
             {
-                case 1:
-                case 30:
-                case 90:
+                case (int)ExamFileTypeId.EegTrace:
+                case (int)ExamFileTypeId.Weeg:
+                case (int)ExamFileTypeId.Ambulatory:
                     return true;
                 default:
                     return false;
@@ -336,18 +337,18 @@ namespace Zendeza.Domain.Core.Archive
             // Covers type IDs 121 through 132 inclusive.
             switch (this.ExamFileTypeID)
             {
-                case 121:
-                case 122:
-                case 123:
-                case 124:
-                case 125:
-                case 126:
-                case 127:
-                case 128:
-                case 129:
-                case 130:
-                case 131:
-                case 132:
+                case (int)ExamFileTypeId.PersystLay:
+                case (int)ExamFileTypeId.PersystAr:
+                case (int)ExamFileTypeId.PersystRaw:
+                case (int)ExamFileTypeId.PersystAf1:
+                case (int)ExamFileTypeId.PersystAf2:
+                case (int)ExamFileTypeId.PersystMmx:
+                case (int)ExamFileTypeId.PersystIndx:
+                case (int)ExamFileTypeId.PersystMg2NtfXml:
+                case (int)ExamFileTypeId.PersystMg2Xml:
+                case (int)ExamFileTypeId.PersystMg2:
+                case (int)ExamFileTypeId.PersystSd4:
+                case (int)ExamFileTypeId.PersystPreset:
                     return true;
                 default:
                     return false;
@@ -394,8 +395,8 @@ namespace Zendeza.Domain.Core.Archive
 
             if (this.ExamFileTypeID == other.ExamFileTypeID)
             {
-                if (this.ExamFileTypeID == 122
-                    || this.ExamFileTypeID == 123)
+                if (this.ExamFileTypeID == (int)ExamFileTypeId.PersystAr
+                    || this.ExamFileTypeID == (int)ExamFileTypeId.PersystRaw)
                 {
                     // A path without a backslash, or a null path on other, throws inside the try;
                     // the paths are then compared whole.
