@@ -5,6 +5,7 @@ using Common.Logging;
 using Zendeza.Common.CodeRW;
 using Zendeza.Data.Archive;
 using Zendeza.Domain.Core.Archive;
+using Zendeza.Domain.Core.Archive.Types;
 using Zendeza.Domain.Transfer;
 
 /// <summary>
@@ -194,18 +195,18 @@ class TransferWorker: IDisposable
             {
                 // Ordered newest file first, so the exam with the most recent matching file is
                 // tried first.
-                var exam_files =
+                var exams =
                     context.ExamFiles.Where(
                         x =>
                         x.UsedByResource == resource.Description &&
-                        x.ExamFileTypeID != 12 && 
+                        x.ExamFileTypeID != (int)ExamFileTypeId.PatMkr && 
                         x.StorageID == null)
                         .ToList()
                         .OrderBy(x => x.Date).Reverse()
                         .ToList()
                         .Select(x => x.Exam).Distinct()
                         .ToList();
-                foreach (var exam in exam_files)
+                foreach (var exam in exams)
                 {
                     if (exam.CanTransfer(resource))
                     {

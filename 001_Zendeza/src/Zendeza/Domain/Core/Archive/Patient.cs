@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zendeza.Data.BackgroundTransfer;
+using Zendeza.Domain.Core.Archive.Types;
 
 namespace Zendeza.Domain.Core.Archive
 {
@@ -94,7 +95,7 @@ namespace Zendeza.Domain.Core.Archive
 
             // Pairs each exam with each of its files; a null ExamFiles collection on any exam
             // would throw here.
-            var exam2patientMarkerQuery = Exams.SelectMany(t => t.ExamFiles, (t, t1) => new {Exam = t, ExamFile = t1})
+            var examMarkerFiles = Exams.SelectMany(exam => exam.ExamFiles, (exam, file) => new {Exam = exam, ExamFile = file})
                                                .Where(t =>
                                                    {
                                                        if (!t.ExamFile.ExamFileType.IsPatientMarker())
@@ -103,11 +104,11 @@ namespace Zendeza.Domain.Core.Archive
                                                            return false;
                                                        return true;
                                                    });
-            var qExamFile2PatientMarkerQuery = exam2patientMarkerQuery.Select(t => t.ExamFile).FirstOrDefault();
-            if (qExamFile2PatientMarkerQuery == null)
+            var markerFile = examMarkerFiles.Select(t => t.ExamFile).FirstOrDefault();
+            if (markerFile == null)
                 return false;
 
-            qExamFile2PatientMarkerQuery.UsedByResource = "";
+            markerFile.UsedByResource = "";
 
             return true;
         }
@@ -123,33 +124,32 @@ namespace Zendeza.Domain.Core.Archive
                 throw new ArgumentNullException("resource");
             }
 
-            ExamFile qExamFile2PatientMarkerQuery = null;
+            ExamFile markerFile = null;
 
 
-            var exam2marker = Exams.SelectMany(t => t.ExamFiles, (t, t1) => new { t, t1 })
-                                         .Where(t => t.t1.ExamFileType.IsPatientMarker());
-            var examQ =
-                exam2marker.Where(t => (t.t1.UsedByResource == resource.Description))
-                           .Select(t => t.t).FirstOrDefault();
-            if (examQ != null)
+            var examMarkerFiles = Exams.SelectMany(exam => exam.ExamFiles, (exam, file) => new { exam, file })
+                                         .Where(t => t.file.ExamFileType.IsPatientMarker());
+            var markerExam =
+                examMarkerFiles.Where(t => (t.file.UsedByResource == resource.Description))
+                           .Select(t => t.exam).FirstOrDefault();
+            if (markerExam != null)
             {
-                qExamFile2PatientMarkerQuery =
-                    examQ.ExamFiles.Where(t => (t.UsedByResource == resource.Description)).FirstOrDefault();
-                if (qExamFile2PatientMarkerQuery != null) return true;
+                markerFile =
+                    markerExam.ExamFiles.Where(t => (t.UsedByResource == resource.Description)).FirstOrDefault();
+                if (markerFile != null) return true;
             }
             else
             {
                 // With no matching marker, a new empty exam is created to hold the marker instead
                 // of reusing an existing exam.
-                examQ = new Exam();
-                this.Exams.Add(examQ);
+                markerExam = new Exam();
+                this.Exams.Add(markerExam);
             }
-            // The new file is tagged only by the numeric type id 12, so it is a marker only if
-            // IsPatientMarker treats that id as one.
-            qExamFile2PatientMarkerQuery = new ExamFile() {ExamFileTypeID = 12, UsedByResource = resource.Description};
-            if (examQ.ExamFiles == null)
-                examQ.ExamFiles = new List<ExamFile>();      
-            examQ.ExamFiles.Add(qExamFile2PatientMarkerQuery);
+            // The new file is tagged only by its type id, the one IsPatientMarker checks.
+            markerFile = new ExamFile() {ExamFileTypeID = (int)ExamFileTypeId.PatMkr, UsedByResource = resource.Description};
+            if (markerExam.ExamFiles == null)
+                markerExam.ExamFiles = new List<ExamFile>();      
+            markerExam.ExamFiles.Add(markerFile);
 
             return true;
         }
