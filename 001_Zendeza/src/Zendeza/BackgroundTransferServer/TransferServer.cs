@@ -20,17 +20,17 @@ namespace Zendeza.BackgroundTransferServer
         private static readonly ILog Log = LogManager.GetCurrentClassLogger();
         private readonly object _lock = new Object();
         private readonly List<TransferWorker> _pollers;
-    private TransferDispatcher _manager;
-    private List<TransferJob> _jobs;
-    private readonly string _owner;
-    #endregion
+        private TransferDispatcher _manager;
+        private List<TransferJob> _jobs;
+        private readonly string _owner;
+        #endregion
 
 
-    #region Ctor/Dtor
-    /// <summary>
-    /// Constructor
-    /// </summary>
-    public TransferServer()
+        #region Ctor/Dtor
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public TransferServer()
         {
             _owner = GetType().Name;
             _pollers = new List<TransferWorker>();
@@ -47,7 +47,7 @@ namespace Zendeza.BackgroundTransferServer
             context.Read();
             _jobs = context.TransferJobs;
             
-            var dict = new Dictionary<TransferJob, ExamTransferWorker>();
+            var workers = new Dictionary<TransferJob, ExamTransferWorker>();
             //Creates tasks pollers
             foreach (var job in _jobs)
             {
@@ -56,23 +56,23 @@ namespace Zendeza.BackgroundTransferServer
                     continue;
                 // The handler is attached before Start so that no exam reported by the poller is
                 // missed.
-                var p = new TransferWorker(job, context.GeneralSettings.DatabasePollingInterval);
-                p.ExamAvailable += Queue;
+                var poller = new TransferWorker(job, context.GeneralSettings.DatabasePollingInterval);
+                poller.ExamAvailable += Queue;
                 //start the new poller
-                p.Start();
-                _pollers.Add(p);
+                poller.Start();
+                _pollers.Add(poller);
                 // Only enabled and valid jobs get a worker. This dictionary holds the same job
                 // instances that the pollers raise, and the dispatcher uses them as lookup keys.
-                dict.Add(job, new ExamTransferWorker());
+                workers.Add(job, new ExamTransferWorker());
             }
             // With no valid jobs no dispatcher is created, and Queue then ignores every event.
-            if(dict.Count == 0)
+            if(workers.Count == 0)
             {
                 Log.Info("No jobs in list. Configure database file.");
             }
             else
             {
-                _manager = new TransferDispatcher(dict);
+                _manager = new TransferDispatcher(workers);
                 _manager.Start();
             }
             
@@ -83,14 +83,14 @@ namespace Zendeza.BackgroundTransferServer
         {
             Log.Debug("Stop entry.");
             //stop the server
-            foreach (var job in _pollers)
+            foreach (var poller in _pollers)
             {
                 //stop the new poller
-                job.Stop();
+                poller.Stop();
                 // The handler is detached only after the poller has stopped, so no event arrives
                 // while the manager is shutting down.
-                job.ExamAvailable -= Queue;
-                job.Dispose();
+                poller.ExamAvailable -= Queue;
+                poller.Dispose();
             }
             //stop the server manager
             if(_manager != null)
@@ -107,11 +107,9 @@ namespace Zendeza.BackgroundTransferServer
         /// </summary>
         private void Queue(object sender, ExamAvailableEventArgs e)
         { 
-            bool lockTaken = false;
             try
             {
-                lockTaken = false;
-                Monitor.Enter(_lock, ref lockTaken);
+                lock (_lock)
                 {
                     //if the manager is not started we cannot accept more tasks
                     if (_manager == null) return;
@@ -119,13 +117,12 @@ namespace Zendeza.BackgroundTransferServer
                     var request = new TransferRequest();
                     request.ExamSourceId = e.Exam.ID;
                     request.Job = e.Job;
-                    var t = request;
                     // The exam is locked in the source archive before it is queued. If the lock
                     // fails the request is dropped, and the poller can report the exam again
                     // later.
-                    if(_manager.TryLockExam(t))
+                    if(_manager.TryLockExam(request))
                     {
-                        _manager.Enqueue(t);
+                        _manager.Enqueue(request);
                         Log.DebugFormat("Default: Received transfer request for exam {0}/{1}.", e.Exam, e.Job.Description);
                     }
                     
@@ -137,10 +134,6 @@ namespace Zendeza.BackgroundTransferServer
                 // Errors are only logged, so that a poller thread raising this event keeps
                 // running.
                 Log.ErrorFormat("Failed to queue exam transfer request.{0}.", ex.ToString());
-            }
-            finally
-            {
-                if (lockTaken) Monitor.Exit(_lock);
             }
         }
         #region IDisposable
