@@ -229,31 +229,28 @@ internal sealed class ExamTransferWorker : IDisposable
         }
     }
 
-    private bool ProcessMoveToWorkingArea(Exam t, Resource src, Resource dest, ArchiveContext srcarchive)
+    private bool ProcessMoveToWorkingArea(Exam exam, Resource src, Resource dest, ArchiveContext srcarchive)
     {
-        var succeeded = ProcessMoveDifferentServer(t, src, dest, srcarchive);
-        return succeeded;
+        return ProcessMoveDifferentServer(exam, src, dest, srcarchive);
     }
 
     /// <summary>
     /// Each copy opens its own destination context so that the destination transaction and change
     /// tracking stay separate from the source context.
     /// </summary>
-    private bool ProcessCopyToSecurity(Exam t, Resource src, Resource dest, ArchiveContext srcarchive)
+    private bool ProcessCopyToSecurity(Exam exam, Resource src, Resource dest, ArchiveContext srcarchive)
     {
         using (var destarchive = new ArchiveContext(dest.ConnectionString))
         {
-            var succeeded = ProcessCopyDifferentServer(t, src, dest, srcarchive, destarchive);
-            return succeeded;
+            return ProcessCopyDifferentServer(exam, src, dest, srcarchive, destarchive);
         }
     }
 
-    private bool ProcessCopyToWorkingArea(Exam t, Resource src, Resource dest, ArchiveContext srcarchive)
+    private bool ProcessCopyToWorkingArea(Exam exam, Resource src, Resource dest, ArchiveContext srcarchive)
     {
         using (var destarchive = new ArchiveContext(dest.ConnectionString))
         {
-            var succeeded = ProcessCopyDifferentServer(t, src, dest, srcarchive, destarchive);
-            return succeeded;
+            return ProcessCopyDifferentServer(exam, src, dest, srcarchive, destarchive);
         }
     }
 
@@ -261,17 +258,16 @@ internal sealed class ExamTransferWorker : IDisposable
     /// This second stage of CopyToWorkingAreaMoveToSecurity is a same-drive move, unlike the move
     /// in the other transfer type.
     /// </summary>
-    private bool ProcessMoveToSecurity(Exam t, Resource src, Resource dest, ArchiveContext srcarchive)
+    private bool ProcessMoveToSecurity(Exam exam, Resource src, Resource dest, ArchiveContext srcarchive)
     {
-        var succeeded = ProcessMoveSameServer(t, src, dest, srcarchive);
-        return succeeded;
+        return ProcessMoveSameServer(exam, src, dest, srcarchive);
     }
 
     /// <summary>
     /// Copy the files of the exam from the source to the destination 
     /// File System and adds the exam to the destination archive.
     /// </summary>
-    /// <param name="t">The exam to copy.</param>
+    /// <param name="exam">The exam to copy.</param>
     /// <param name="src">The source resource</param>
     /// <param name="dest">The destination resource </param>
     /// <param name="srcarchive">The source archive.</param>
@@ -279,10 +275,10 @@ internal sealed class ExamTransferWorker : IDisposable
     /// <returns>
     ///   <c>true</c> if ok; otherwise, <c>false</c>.
     /// </returns>
-    private bool ProcessCopyDifferentServer(Exam t, Resource src, Resource dest, ArchiveContext srcarchive, ArchiveContext destarchive)
+    private bool ProcessCopyDifferentServer(Exam exam, Resource src, Resource dest, ArchiveContext srcarchive, ArchiveContext destarchive)
     {
         Log.DebugFormat("Processing with destination {0}, source {1}, file transfer of exam {2}.", 
-            t, 
+            exam, 
             src.Description, 
             dest.Description);
         // Progress<int> posts callbacks through the captured synchronization context or the thread
@@ -293,7 +289,7 @@ internal sealed class ExamTransferWorker : IDisposable
         {
             // An exam that already matches in the destination counts as copied, which makes a
             // retried copy stage idempotent.
-            if (t.IsEqualInArchive(destarchive))
+            if (exam.IsEqualInArchive(destarchive))
             {
                 Log.Debug("File transfer ssucceeded because exam is equal in source and destination.");
                 return true;
@@ -305,22 +301,22 @@ internal sealed class ExamTransferWorker : IDisposable
             return false;
         }
 
-        var locations = t.GetFilesCanPerformCopyTo(src);
+        var filesToCopy = exam.GetFilesCanPerformCopyTo(src);
         // When there are no copyable files the stage fails, so the request goes back to the retry
         // queue and is tried again later.
-        if (locations.Count() == 0) return false;
+        if (filesToCopy.Count() == 0) return false;
 
         // Files are staged in a temp folder under the destination first. Each failure path below,
         // and the success path after the commit, deletes that folder so no copy is left behind.
         string tempfolder = dest.GetTempResourceFolder(src.Description);
-        var fileOperationTask = _actionHandler.CopyExamFileSystemToTempAsync(locations, src, tempfolder, progress, _cancellationTokenSource.Token);
+        var fileOperationTask = _actionHandler.CopyExamFileSystemToTempAsync(filesToCopy, src, tempfolder, progress, _cancellationTokenSource.Token);
 
         // Wait blocks the dispatcher thread. A cancellation from Dispose surfaces here as an
         // AggregateException, which the outer catch in ProcessRequest handles.
         fileOperationTask.Wait();
 
-        var srcexam = fileOperationTask.Result;
-        if (srcexam == null)
+        var copiedFiles = fileOperationTask.Result;
+        if (copiedFiles == null)
         {
             Log.TraceFormat("File system copy failed to path {0}.", tempfolder);
             Zendeza.Common.FileOperation.FileOperation.DeleteDirectory(tempfolder, true);//clean out
@@ -337,7 +333,7 @@ internal sealed class ExamTransferWorker : IDisposable
             //Add exam to database
             try
             {
-                destExam = AddExamToDestination(srcexam, dest, destarchive);
+                destExam = AddExamToDestination(copiedFiles, dest, destarchive);
                 if (destExam == null)
                 {
                     Zendeza.Common.FileOperation.FileOperation.DeleteDirectory(tempfolder, true);
@@ -346,7 +342,7 @@ internal sealed class ExamTransferWorker : IDisposable
 
                 // The temp files are renamed or relocated to match the new destination exam, so
                 // the exam has to be inserted and saved before this call.
-                var examFiles = _actionHandler.ModifyExamFileSystem(srcexam, destExam, tempfolder);
+                var examFiles = _actionHandler.ModifyExamFileSystem(copiedFiles, destExam, tempfolder);
                 if (examFiles == null)
                 {
                     Zendeza.Common.FileOperation.FileOperation.DeleteDirectory(tempfolder, true);
@@ -356,9 +352,8 @@ internal sealed class ExamTransferWorker : IDisposable
                 var fileOperationMove = _actionHandler.MoveExamFileSystemFromTempAsync
                   (examFiles, tempfolder, dest, progress, _cancellationTokenSource.Token);
                 fileOperationMove.Wait();
-                var b = fileOperationMove.Result;
 
-                if (!b)
+                if (!fileOperationMove.Result)
                 {
                     Zendeza.Common.FileOperation.FileOperation.DeleteDirectory(tempfolder, true);//clean out previous operation,
                     return false;
@@ -444,42 +439,38 @@ internal sealed class ExamTransferWorker : IDisposable
     /// This move uses only the source context. MoveExamAsync receives both resources, and it must
     /// keep the records in step with the files itself.
     /// </summary>
-    private bool ProcessMoveDifferentServer(Exam t, Resource src, Resource dest, ArchiveContext srcarchive)
+    private bool ProcessMoveDifferentServer(Exam exam, Resource src, Resource dest, ArchiveContext srcarchive)
     {
         
         Log.DebugFormat("Processing with destination {0}, source {1}, file transfer of exam {2}.",
-            t,
+            exam,
             src.Description,
             dest.Description);
         IProgress<int> progress = new Progress<int>(MoveProgress);
         
-        var srcexammoveTask = _actionHandler.MoveExamAsync(t, src, dest, srcarchive, progress, _cancellationTokenSource.Token);
+        var moveTask = _actionHandler.MoveExamAsync(exam, src, dest, srcarchive, progress, _cancellationTokenSource.Token);
 
-        srcexammoveTask.Wait();
+        moveTask.Wait();
 
-        var succeeded = srcexammoveTask.Result;
-
-        return succeeded;
+        return moveTask.Result;
     } 
 
     /// <summary>
     /// Moves the exam from src to dest resource. The two resources exist on the file
     /// system.
     /// </summary>
-    /// <param name="t">Exam to move.</param>
+    /// <param name="exam">Exam to move.</param>
     /// <param name="src">Source resource.</param>
     /// <param name="dest">Destination resource.</param>
     /// <returns></returns>
-    private bool ProcessMoveSameServer(Exam t, Resource src, Resource dest, ArchiveContext srcarchive)
+    private bool ProcessMoveSameServer(Exam exam, Resource src, Resource dest, ArchiveContext srcarchive)
     {
         Log.DebugFormat("Processing with destination {0}, source {1}, file transfer of exam {2}.",
-            t,
+            exam,
             src.Description,
             dest.Description);
 
-        var result = _actionHandler.MoveExamSameDrive(t, src, dest, srcarchive);
-
-        return result;
+        return _actionHandler.MoveExamSameDrive(exam, src, dest, srcarchive);
     }
     #region IDisposable
     /// <summary>
