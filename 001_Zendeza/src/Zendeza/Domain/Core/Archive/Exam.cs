@@ -18,14 +18,14 @@ namespace Zendeza.Domain.Core.Archive
         private Patient m_Patient;
         private ICollection<ExamFile> m_ExamFiles;
         private string m_Code;
-        private bool m_bRv1;
-        private bool m_bRv2;
-        private bool m_bRv3;
-        private bool m_bRv4;
-        private bool m_bRv5;
-        private bool m_bRv6;
-        private bool m_bRv7;
-        private bool m_bRv8;
+        private bool m_bFlag1;
+        private bool m_bFlag2;
+        private bool m_bFlag3;
+        private bool m_bFlag4;
+        private bool m_bFlag5;
+        private bool m_bFlag6;
+        private bool m_bFlag7;
+        private bool m_bTransferLocked;
         private int m_MarkerID;
         private Marker m_Marker;
         private string m_Comment;
@@ -58,43 +58,43 @@ namespace Zendeza.Domain.Core.Archive
         }
         public bool Flag1
         {
-            get { return m_bRv1; }
-            set { m_bRv1 = value; }
+            get { return m_bFlag1; }
+            set { m_bFlag1 = value; }
         }
         public bool Flag2
         {
-            get { return m_bRv2; }
-            set { m_bRv2 = value; }
+            get { return m_bFlag2; }
+            set { m_bFlag2 = value; }
         }
         public bool Flag3
         {
-            get { return m_bRv3; }
-            set { m_bRv3 = value; }
+            get { return m_bFlag3; }
+            set { m_bFlag3 = value; }
         }
         public bool Flag4
         {
-            get { return m_bRv4; }
-            set { m_bRv4 = value; }
+            get { return m_bFlag4; }
+            set { m_bFlag4 = value; }
         }
         public bool Flag5
         {
-            get { return m_bRv5; }
-            set { m_bRv5 = value; }
+            get { return m_bFlag5; }
+            set { m_bFlag5 = value; }
         }
         public bool Flag6
         {
-            get { return m_bRv6; }
-            set { m_bRv6 = value; }
+            get { return m_bFlag6; }
+            set { m_bFlag6 = value; }
         }
         public bool Flag7
         {
-            get { return m_bRv7; }
-            set { m_bRv7 = value; }
+            get { return m_bFlag7; }
+            set { m_bFlag7 = value; }
         }
         public bool TransferLocked
         {
-            get { return m_bRv8; }
-            set { m_bRv8 = value; }
+            get { return m_bTransferLocked; }
+            set { m_bTransferLocked = value; }
         }
         public int MarkerID
         {
