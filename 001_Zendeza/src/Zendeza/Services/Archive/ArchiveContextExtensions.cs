@@ -91,7 +91,7 @@ namespace Zendeza.Services.Archive
             if (archiveContext == null)
                 return null;
             //  идем по всем файлам в исследовании
-            foreach (var efile in exam.ExamFiles)
+            foreach (var examFile in exam.ExamFiles)
             {
                 // The patient lookup does not depend on the file, yet runs and may save on every
                 // pass; an unknown patient ends the search for all files.
@@ -99,12 +99,12 @@ namespace Zendeza.Services.Archive
                 if (patient == null)
                     return null;
                 //  ищем все файлы исследований переданного пациента с идентичной datetime до мс
-                var examFiles1 = archiveContext.ExamFiles.Where(t => t.Exam.Patient.ID == patient.ID && t.Date == efile.Date).ToList();
+                var sameDateFiles = archiveContext.ExamFiles.Where(t => t.Exam.Patient.ID == patient.ID && t.Date == examFile.Date).ToList();
                 //  наденим совпадение файла с точностью до мс
-                var examFiles2 = examFiles1.FindAll(t => t.Equals(efile));
+                var equalFiles = sameDateFiles.FindAll(t => t.Equals(examFile));
                 // A file match counts only when the owning exam also has the same seven flags and
                 // comment; the first file that qualifies decides the returned exam.
-                var result = examFiles2.FirstOrDefault(t => t.Exam.Flag1 == exam.Flag1 && t.Exam.Flag2 == exam.Flag2 && t.Exam.Flag3 == exam.Flag3 && t.Exam.Flag4 == exam.Flag4 && t.Exam.Flag5 == exam.Flag5 && t.Exam.Flag6 == exam.Flag6 && t.Exam.Flag7 == exam.Flag7 && t.Exam.Comment == exam.Comment);
+                var result = equalFiles.FirstOrDefault(t => t.Exam.Flag1 == exam.Flag1 && t.Exam.Flag2 == exam.Flag2 && t.Exam.Flag3 == exam.Flag3 && t.Exam.Flag4 == exam.Flag4 && t.Exam.Flag5 == exam.Flag5 && t.Exam.Flag6 == exam.Flag6 && t.Exam.Flag7 == exam.Flag7 && t.Exam.Comment == exam.Comment);
                 if (result != null)
                     return result.Exam;
             }

@@ -17,31 +17,31 @@ namespace Zendeza.Services.Archive
             // An empty list returns null without touching the context, so callers must handle a
             // null exam.
             if (examFileToAdd.Count == 0) return null;          
-            var voExam =  examFileToAdd.First().Exam;            
+            var sourceExam =  examFileToAdd.First().Exam;            
             // Every file in the list is assumed to belong to the exam of the first one. When this
             // lookup finds a matching exam in the target, its patient and marker are not copied
             // again, and the files are only appended to it.
-            var examPresentInDestinyArchive = voExam.GetExamPresentInArchive(context);
+            var examPresentInDestinyArchive = sourceExam.GetExamPresentInArchive(context);
             Exam res;
             if (examPresentInDestinyArchive != null)            
                 res = examPresentInDestinyArchive;              
             else
             {
                 res = new Exam();
-                res.Patient = AddPatient(context, voExam.Patient);
+                res.Patient = AddPatient(context, sourceExam.Patient);
                 res.PatientID = res.Patient.ID;
-                res.Code = voExam.Code;
-                res.Flag1 = voExam.Flag1;
-                res.Flag2 = voExam.Flag2;
-                res.Flag3 = voExam.Flag3;
-                res.Flag4 = voExam.Flag4;
-                res.Flag5 = voExam.Flag5;
-                res.Flag6 = voExam.Flag6;
-                res.Flag7 = voExam.Flag7;
-                res.TransferLocked = voExam.TransferLocked;              
-                res.Marker = AddMarker(context, voExam.Marker);
+                res.Code = sourceExam.Code;
+                res.Flag1 = sourceExam.Flag1;
+                res.Flag2 = sourceExam.Flag2;
+                res.Flag3 = sourceExam.Flag3;
+                res.Flag4 = sourceExam.Flag4;
+                res.Flag5 = sourceExam.Flag5;
+                res.Flag6 = sourceExam.Flag6;
+                res.Flag7 = sourceExam.Flag7;
+                res.TransferLocked = sourceExam.TransferLocked;              
+                res.Marker = AddMarker(context, sourceExam.Marker);
                 res.MarkerID = res.Marker.ID;
-                res.Comment = voExam.Comment;
+                res.Comment = sourceExam.Comment;
                 context.Exams.Add(res);
                 // This saves before any file is built, so that res.ID holds the key assigned by
                 // the store. AddExamFile copies that ID into ExamFile.ExamID.
@@ -63,12 +63,9 @@ namespace Zendeza.Services.Archive
         private static ICollection<ExamFile> AddListExamFile(ArchiveContext mainContext, ICollection<ExamFile> examFileToAdd, Exam exam)
         {
             ICollection<ExamFile> res = new List<ExamFile>();
-            ExamFile examFile;
             foreach (ExamFile examFileSrc in examFileToAdd)
             {
-                examFile = new ExamFile();   
-                examFile = AddExamFile(mainContext, examFileSrc, exam);                
-                res.Add(examFile);
+                res.Add(AddExamFile(mainContext, examFileSrc, exam));
             }
             return res;
         }

@@ -331,18 +331,18 @@ namespace Zendeza.Domain.Core.Archive
             string examFolderRelative = string.Empty;
 
             // Si prendela folder dell'exame.
-            string examFileFolderRelative = string.Empty;
+            string oldFileName = string.Empty;
 
             try
             {
                 // Si tiene cmq una copia del nome originale inconrdendo in path completi di directory
                 examFolderRelative = this.Exam.GetRelativePath();
-                examFileFolderRelative = System.IO.Path.GetFileName(this.PathLocal);
+                oldFileName = System.IO.Path.GetFileName(this.PathLocal);
 
                 // Calcolo il prefisso per il filename che indica il tipo di file
                 // Se è un file persiste il prefisso e si utilizza il primo file eeg dell'esame al posto del ID
                 string prefix = string.Empty;
-                int fileRecorder;
+                int newInternalID;
 
                 if (this.IsPersystFile())
                 {
@@ -350,36 +350,36 @@ namespace Zendeza.Domain.Core.Archive
                     // ID, so they share its number. First() throws if the exam has no EEG file,
                     // and that surfaces as the InvalidOperationException below.
                     ExamFile file = this.Exam.GetEegExamFiles().First();
-                    fileRecorder = file.ID;
+                    newInternalID = file.ID;
                     prefix = this.ExamFileType.Prefix + "_";
                 }
                 else
                 {
-                    fileRecorder = this.ID;
+                    newInternalID = this.ID;
                     prefix = string.Empty;
                 }
 
                 // Sostiusco il vecchio con il nuovo id
-                int start = examFileFolderRelative.IndexOf("_") + 1;
-                int end = examFileFolderRelative.IndexOf(".");
-                StringBuilder sb = new StringBuilder(examFileFolderRelative);
+                int start = oldFileName.IndexOf("_") + 1;
+                int end = oldFileName.IndexOf(".");
+                StringBuilder sb = new StringBuilder(oldFileName);
                 sb.Remove(start, end - start);
-                sb.Insert(start, fileRecorder);
+                sb.Insert(start, newInternalID);
 
                 // NewValue diventa:
-                string newValueWithIntenalRecordIDandPrefix = prefix + sb.ToString();
+                string newFileName = prefix + sb.ToString();
                 m_Log.TraceFormat("Path e nome nuovo file generato {0}, da path esame={1}, path file originale={2}",
-                    newValueWithIntenalRecordIDandPrefix,
+                    newFileName,
                     examFolderRelative,
-                    examFileFolderRelative);
+                    oldFileName);
 
-                return System.IO.Path.Combine(examFolderRelative, newValueWithIntenalRecordIDandPrefix);
+                return System.IO.Path.Combine(examFolderRelative, newFileName);
             }
             catch (Exception ex)
             {
                 m_Log.ErrorFormat("Fallita generazione nuovo nome file esame documento pecessando exam path={0}, filename={1}, error={2}",
                     examFolderRelative,
-                    examFileFolderRelative,
+                    oldFileName,
                     ex.Message);
 
                 // The original exception is only logged; callers see a single message.
