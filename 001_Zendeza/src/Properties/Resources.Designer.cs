@@ -69,9 +69,9 @@ namespace Zendeza.Properties
             get { return ResourceManager.GetString("StonemanFileNameExt", Culture); }
         }
 
-        internal static string StonemanCheckHeaderStrime
+        internal static string StonemanCheckHeaderString
         {
-            get { return ResourceManager.GetString("StonemanCheckHeaderStrime", Culture); }
+            get { return ResourceManager.GetString("StonemanCheckHeaderString", Culture); }
         }
     }
 }

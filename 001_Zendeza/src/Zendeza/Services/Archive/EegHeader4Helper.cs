@@ -139,14 +139,13 @@ namespace Zendeza.Services.Archive
                         // Eight bytes at 352 are read as ASCII and upper-cased, so the signature
                         // check ignores case and allows extra characters around it.
                         string check = Encoding.ASCII.GetString(br.ReadBytes(8)).ToUpper();
-                        if (!check.Contains(Properties.Resources.StonemanCheckHeaderStrime))
+                        if (!check.Contains(Properties.Resources.StonemanCheckHeaderString))
                             throw new InvalidDataException(Properties.Resources.MsgInvalidFileInsideHeaderFormat);
                         br.BaseStream.Position = 360;
                         // The block offset is a little-endian Int32 at 360 and is used as-is
                         // without range checks; a value past the file end makes the later read or
                         // write fail.
-                        var offset = br.ReadInt32();
-                        return offset;
+                        return br.ReadInt32();
                     }
                 }
             }
