@@ -9,9 +9,7 @@ internal class PatientConfiguration : EntityTypeConfiguration<Patient>
 {
     public PatientConfiguration()
     {
-        // The discard only drops the returned configuration; the table mapping takes effect on
-        // this instance either way.
-        _ = this.ToTable("Patient");
+        this.ToTable("Patient");
 
         Property(p => p.ID).HasColumnName("ID");
         Property(p => p.Title).HasColumnName("Title");
@@ -53,6 +51,6 @@ internal class PatientConfiguration : EntityTypeConfiguration<Patient>
 
         // ID is the primary key, so GetByID and change tracking in the repositories identify
         // patients by this column alone.
-        _ = this.HasKey(p => p.ID);
+        this.HasKey(p => p.ID);
     }
 }

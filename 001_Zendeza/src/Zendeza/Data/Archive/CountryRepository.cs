@@ -71,9 +71,7 @@ namespace Zendeza.Data.Archive
         {
             // Always queries the database, even when the country is already tracked; returns null
             // when no row has this ID.
-            var country = this._archiveContext.Countries.Where(doctor => doctor.ID == ID).FirstOrDefault();
-
-            return country;
+            return this._archiveContext.Countries.Where(country => country.ID == ID).FirstOrDefault();
         }
 
         /// <summary>

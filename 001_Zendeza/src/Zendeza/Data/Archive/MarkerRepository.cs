@@ -30,8 +30,8 @@ namespace Zendeza.Data.Archive
         public Marker GetByID(long ID)
         {
             // Returns null when no marker has this ID rather than throwing.
-            var foundPatient = this._archiveContext.Markers.Where(marker => marker.ID == ID).FirstOrDefault();
-            return foundPatient;
+            var foundMarker = this._archiveContext.Markers.Where(marker => marker.ID == ID).FirstOrDefault();
+            return foundMarker;
         }
 
 
