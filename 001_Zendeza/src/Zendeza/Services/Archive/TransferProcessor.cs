@@ -22,41 +22,38 @@ namespace Zendeza.Services.Archive
 		private static readonly ILog Log = LogManager.GetCurrentClassLogger();
 		public async Task<bool> MoveExamAsync(Exam exam, Resource sourceResource, Resource destResource, ArchiveContext sourceContext, IProgress<int> progress, CancellationToken cancellationToken)
 		{
-			bool result;
-			string fileFullPath;
-			List<ExamFile> list = new List<ExamFile>();
-			List<ExamFile> list2 = new List<ExamFile>();
-			string fileFullPath2;
-			foreach (ExamFile current in exam.ExamFiles)
+			List<ExamFile> examFilesToCopy = new List<ExamFile>();
+			List<ExamFile> examFilesCopiedToDestination = new List<ExamFile>();
+			foreach (ExamFile examFile in exam.ExamFiles)
 			{
-				if (current.CanPerformMoveTo(sourceResource))
+				if (examFile.CanPerformMoveTo(sourceResource))
 				{
-					list.Add(current);
+					examFilesToCopy.Add(examFile);
 				}
 			}
-			foreach (ExamFile current2 in list)
+			foreach (ExamFile examFile in examFilesToCopy)
 			{
-				fileFullPath = current2.GetFileFullPath(sourceResource);
-				fileFullPath2 = current2.GetFileFullPath(destResource);
-				if (current2.IsFileIoLocked(sourceResource))
+				string sourcePath = examFile.GetFileFullPath(sourceResource);
+				string destPath = examFile.GetFileFullPath(destResource);
+				if (examFile.IsFileIoLocked(sourceResource))
 				{
 					TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(29747), new object[]
 					{
-						fileFullPath
+						sourcePath
 					});
 					break;
 				}
 				else
 				{
-					if (await this.CopyFileAsync(fileFullPath, fileFullPath2, cancellationToken))
+					if (await this.CopyFileAsync(sourcePath, destPath, cancellationToken))
 					{
-						list2.Add(current2);
+						examFilesCopiedToDestination.Add(examFile);
 						if (progress != null)
 						{
 							// Percent of eligible files copied so far, for example 3 of 4 gives
 							// 75. Integer division rounds down, and the divisor cannot be zero
 							// inside this loop.
-							progress.Report(list2.Count * 100 / list.Count);
+							progress.Report(examFilesCopiedToDestination.Count * 100 / examFilesToCopy.Count);
 						}
 					}
 					else
@@ -68,20 +65,16 @@ namespace Zendeza.Services.Archive
 			// Success needs every eligible file copied; a locked file or a failed copy stops the
 			// loop early and the counts differ. With no eligible files both counts are zero, so
 			// the exam is still marked as moved.
-			if (list2.Count == list.Count)
+			if (examFilesCopiedToDestination.Count == examFilesToCopy.Count)
 			{
-				TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(29797), new object[0]);
+				TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(29797));
 				// Visibility and UsedByResource are changed in memory first and written by the
 				// single SaveChanges call below.
 				exam.Patient.SetVisibleInResource(destResource);
-				TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(27643), new object[0]);
-				using (List<ExamFile>.Enumerator enumerator3 = list.GetEnumerator())
+				TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(27643));
+				foreach (ExamFile examFileDest in examFilesToCopy)
 				{
-					while (enumerator3.MoveNext())
-					{
-						ExamFile current3 = enumerator3.Current;
-						current3.UsedByResource = destResource.Description;
-					}
+					examFileDest.UsedByResource = destResource.Description;
 				}
 				try
 				{
@@ -96,69 +89,56 @@ namespace Zendeza.Services.Archive
 					{
 						e
 					});
-					this.DeleteExamFileSystem(list2, destResource);
-					result = false;
-					return result;
+					this.DeleteExamFileSystem(examFilesCopiedToDestination, destResource);
+					return false;
 				}
-				TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(27494), new object[0]);
-				this.DeleteExamFileSystem(list, sourceResource);
-				TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(27310), new object[0]);
-				result = true;
-				return result;
+				TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(27494));
+				this.DeleteExamFileSystem(examFilesToCopy, sourceResource);
+				TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(27310));
+				return true;
 			}
-			TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(27380), new object[0]);
-			this.DeleteExamFileSystem(list2, destResource);
-			result = false;
-			return result;
+			TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(27380));
+			this.DeleteExamFileSystem(examFilesCopiedToDestination, destResource);
+			return false;
 		}
 		public async Task<List<ExamFile>> CopyExamFileSystemToTempAsync(List<ExamFile> examFilesToCopy, Resource sourceResource, string tempResourceFolder, IProgress<int> progress, CancellationToken cancellationToken)
 		{
-			List<ExamFile> result;
-			TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(27246), new object[0]);
-			List<ExamFile> list = new List<ExamFile>();
-			using (List<ExamFile>.Enumerator enumerator = examFilesToCopy.GetEnumerator())
+			TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(27246));
+			List<ExamFile> examFilesCopiedToDestination = new List<ExamFile>();
+			foreach (ExamFile examFile in examFilesToCopy)
 			{
-				while (enumerator.MoveNext())
+				if (examFile.CanPerformCopyTo(sourceResource))
 				{
-					ExamFile current = enumerator.Current;
-					if (current.CanPerformCopyTo(sourceResource))
+					if (await this.CopyFileSystemFromResource(examFile, sourceResource, tempResourceFolder, cancellationToken))
 					{
-						bool flag = await this.CopyFileSystemFromResource(current, sourceResource, tempResourceFolder, cancellationToken);
-						if (flag)
+						examFilesCopiedToDestination.Add(examFile);
+						if (progress != null)
 						{
-							list.Add(current);
-							if (progress != null)
-							{
-								// The divisor is the full input list, not just the files that pass
-								// CanPerformCopyTo, so skipped files keep the reported value below
-								// 100 even when the copy succeeds.
-								progress.Report(list.Count * 100 / examFilesToCopy.Count);
-							}
+							// The divisor is the full input list, not just the files that pass
+							// CanPerformCopyTo, so skipped files keep the reported value below
+							// 100 even when the copy succeeds.
+							progress.Report(examFilesCopiedToDestination.Count * 100 / examFilesToCopy.Count);
 						}
-						else
-						{
-							break;
-						}
+					}
+					else
+					{
+						break;
 					}
 				}
 			}
 			// Skipped files also count as missing here, so one ineligible file makes the whole
 			// copy fail and clears what was copied to the temp folder.
-			if (list.Count != examFilesToCopy.Count)
+			if (examFilesCopiedToDestination.Count != examFilesToCopy.Count)
 			{
 				TransferProcessor.Log.TraceFormat(ResourceStrings.GetString(27062), new object[]
 				{
 					examFilesToCopy.Count,
-					list.Count
+					examFilesCopiedToDestination.Count
 				});
-				this.DeleteExamFileSystem(list, tempResourceFolder);
-				result = null;
+				this.DeleteExamFileSystem(examFilesCopiedToDestination, tempResourceFolder);
+				return null;
 			}
-			else
-			{
-				result = list;
-			}
-			return result;
+			return examFilesCopiedToDestination;
 		}
 		public bool DeleteExamFileSystem(ICollection<ExamFile> examFiles, Resource resource)
 		{
@@ -170,11 +150,10 @@ namespace Zendeza.Services.Archive
 		/// </summary>
 		public bool DeleteExamFileSystem(ICollection<ExamFile> examFiles, string resourceFolder)
 		{
-			bool result = false;
-			string fullPath;
-			foreach (ExamFile current in examFiles)
+			bool error = false;
+			foreach (ExamFile examFile in examFiles)
 			{
-				fullPath = current.GetFileFullPath(resourceFolder);
+				string fullPath = examFile.GetFileFullPath(resourceFolder);
 				try
 				{
 					TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(29157), new object[]
@@ -185,7 +164,7 @@ namespace Zendeza.Services.Archive
 				}
 				catch (Exception e)
 				{
-					result = true;
+					error = true;
 					TransferProcessor.Log.ErrorFormat(ResourceStrings.GetString(28968), new object[]
 					{
 						fullPath,
@@ -201,19 +180,18 @@ namespace Zendeza.Services.Archive
 			}
 			catch (Exception e2)
 			{
-				result = true;
+				error = true;
 				TransferProcessor.Log.ErrorFormat(ResourceStrings.GetString(29025), new object[]
 				{
 					resourceFolder,
 					e2
 				});
 			}
-			return result;
+			return error;
 		}
 		public async Task<bool> MoveFileSystemToResource(ExamFile file, string sourceFullPath, Resource destResource, CancellationToken cancellationToken)
 		{
 			string destFullPath = string.Empty;
-			bool result;
 			try
 			{
 				destFullPath = file.GetFileFullPath(destResource);
@@ -233,21 +211,14 @@ namespace Zendeza.Services.Archive
 						destFullPath
 					});
 					File.Delete(sourceFullPath);
-					result = true;
+					return true;
 				}
-				else
+				if (!await this.RenameFileAsync(sourceFullPath, destFullPath, cancellationToken))
 				{
-					bool copyRes = await this.RenameFileAsync(sourceFullPath, destFullPath, cancellationToken);
-					if (!copyRes)
-					{
-						FileOperation.DeleteDirectoryFromFullPath(destFullPath);
-						result = false;
-					}
-					else
-					{
-						result = true;
-					}
+					FileOperation.DeleteDirectoryFromFullPath(destFullPath);
+					return false;
 				}
+				return true;
 			}
 			catch (Exception e)
 			{
@@ -256,72 +227,58 @@ namespace Zendeza.Services.Archive
 					e
 				});
 				FileOperation.DeleteDirectoryFromFullPath(destFullPath);
-				result = false;
+				return false;
 			}
-			return result;
 		}
 		public async Task<bool> CopyFileSystemFromResource(ExamFile file, Resource sourceResource, string destFolder, CancellationToken cancellationToken)
 		{
-			bool result;
 			if (file.IsFileIoLocked(sourceResource))
 			{
 				TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(26672), new object[]
 				{
 					file.GetFileFullPath(sourceResource)
 				});
-				result = false;
+				return false;
 			}
-			else
+			try
 			{
-				try
+				string sourceFullPath = file.GetFileFullPath(sourceResource);
+				string destFullPath = file.GetFileFullPath(destFolder);
+				FileOperation.CreateDirectoryFromFullPath(destFullPath);
+				TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(26713), new object[]
 				{
-					string sourceFullPath = file.GetFileFullPath(sourceResource);
-					string destFullPath = file.GetFileFullPath(destFolder);
-					FileOperation.CreateDirectoryFromFullPath(destFullPath);
-					TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(26713), new object[]
+					sourceFullPath,
+					destFullPath
+				});
+				// Same-length check lets a rerun skip files already copied; the length is the
+				// only thing compared.
+				if (FileOperation.ExistSameLengthFile(sourceFullPath, destFullPath))
+				{
+					TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(28555), new object[]
 					{
-						sourceFullPath,
 						destFullPath
 					});
-					// Same-length check lets a rerun skip files already copied; the length is the
-					// only thing compared.
-					if (FileOperation.ExistSameLengthFile(sourceFullPath, destFullPath))
-					{
-						TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(28555), new object[]
-						{
-							destFullPath
-						});
-						result = true;
-					}
-					else
-					{
-						bool copyRes = await this.CopyFileAsync(sourceFullPath, destFullPath, cancellationToken);
-						if (!copyRes)
-						{
-							TransferProcessor.Log.Debug(ResourceStrings.GetString(28432));
-							result = false;
-						}
-						else
-						{
-							TransferProcessor.Log.Debug(ResourceStrings.GetString(28410));
-							result = true;
-						}
-					}
+					return true;
 				}
-				catch (Exception e)
+				if (!await this.CopyFileAsync(sourceFullPath, destFullPath, cancellationToken))
 				{
-					TransferProcessor.Log.ErrorFormat(ResourceStrings.GetString(28487), new object[]
-					{
-						e
-					});
-					result = false;
+					TransferProcessor.Log.Debug(ResourceStrings.GetString(28432));
+					return false;
 				}
+				TransferProcessor.Log.Debug(ResourceStrings.GetString(28410));
+				return true;
 			}
-			return result;
+			catch (Exception e)
+			{
+				TransferProcessor.Log.ErrorFormat(ResourceStrings.GetString(28487), new object[]
+				{
+					e
+				});
+				return false;
+			}
 		}
 		private async Task<bool> CopyFileAsync(string inSourcePath, string inDestPath, CancellationToken ct)
 		{
-			bool result;
 			try
 			{
 				FileOperation.CreateDirectoryFromFullPath(inDestPath);
@@ -359,8 +316,7 @@ namespace Zendeza.Services.Archive
 						e.Message
 					});
 				}
-				result = false;
-				return result;
+				return false;
 			}
 			catch (IOException e2)
 			{
@@ -368,8 +324,7 @@ namespace Zendeza.Services.Archive
 				{
 					e2.Message
 				});
-				result = false;
-				return result;
+				return false;
 			}
 			catch (Exception e3)
 			{
@@ -377,15 +332,12 @@ namespace Zendeza.Services.Archive
 				{
 					e3
 				});
-				result = false;
-				return result;
+				return false;
 			}
-			result = true;
-			return result;
+			return true;
 		}
 		private async Task<bool> RenameFileAsync(string inSourcePath, string inDestPath, CancellationToken ct)
 		{
-			bool result;
 			try
 			{
 				FileOperation.CreateDirectoryFromFullPath(inDestPath);
@@ -413,8 +365,7 @@ namespace Zendeza.Services.Archive
 						e.Message
 					});
 				}
-				result = false;
-				return result;
+				return false;
 			}
 			catch (Exception e2)
 			{
@@ -433,39 +384,30 @@ namespace Zendeza.Services.Archive
 						e2.Message
 					});
 				}
-				result = false;
-				return result;
+				return false;
 			}
-			result = true;
-			return result;
+			return true;
 		}
 		public async Task<bool> MoveExamFileSystemFromTempAsync(List<ExamFile> examFilesCopiedToDestination, string tempResourceFolder, Resource destResource, IProgress<int> progress, CancellationToken cancellationToken)
 		{
-			bool result;
 			try
 			{
-				using (List<ExamFile>.Enumerator enumerator = examFilesCopiedToDestination.GetEnumerator())
+				foreach (ExamFile examFile in examFilesCopiedToDestination)
 				{
-					while (enumerator.MoveNext())
+					string sourcePath = examFile.GetFileFullPath(tempResourceFolder);
+					// The return value is discarded; MoveFileSystemToResource works out the
+					// destination path itself.
+					examFile.GetFileFullPath(destResource);
+					if (!await this.MoveFileSystemToResource(examFile, sourcePath, destResource, cancellationToken))
 					{
-						ExamFile current = enumerator.Current;
-						string fileFullPath = current.GetFileFullPath(tempResourceFolder);
-						// The return value is discarded; MoveFileSystemToResource works out the
-						// destination path itself.
-						current.GetFileFullPath(destResource);
-						bool flag = await this.MoveFileSystemToResource(current, fileFullPath, destResource, cancellationToken);
-						if (!flag)
-						{
-							// One failed move drops the whole temp folder and every destination
-							// file in the list, including files that were already moved.
-							FileOperation.DeleteDirectory(tempResourceFolder, true);
-							this.DeleteExamFileSystem(examFilesCopiedToDestination, destResource);
-							result = false;
-							return result;
-						}
+						// One failed move drops the whole temp folder and every destination
+						// file in the list, including files that were already moved.
+						FileOperation.DeleteDirectory(tempResourceFolder, true);
+						this.DeleteExamFileSystem(examFilesCopiedToDestination, destResource);
+						return false;
 					}
 				}
-				result = true;
+				return true;
 			}
 			catch (Exception e)
 			{
@@ -475,26 +417,24 @@ namespace Zendeza.Services.Archive
 				});
 				FileOperation.DeleteDirectory(tempResourceFolder, true);
 				this.DeleteExamFileSystem(examFilesCopiedToDestination, destResource);
-				result = false;
+				return false;
 			}
-			return result;
 		}
 		public List<ExamFile> ModifyExamFileSystem(List<ExamFile> examFileToModify, Exam examDest, string resourceFolder)
 		{
-			List<ExamFile> result;
 			EegHeader4Helper eegHeader4Helper = new EegHeader4Helper();
-			Dictionary<ExamFile, ExamFile> dictionary = new Dictionary<ExamFile, ExamFile>();
-			foreach (ExamFile current in examFileToModify)
+			Dictionary<ExamFile, ExamFile> dictOldNewFiles = new Dictionary<ExamFile, ExamFile>();
+			foreach (ExamFile oldFile in examFileToModify)
 			{
 				try
 				{
 					// Matching relies on ExamFile.Equals, so a source file with no equal file in
 					// the destination exam gets no dictionary entry; the rename loop below then
 					// throws KeyNotFoundException for it and the method returns null.
-					ExamFile examFile = examDest.ExamFiles.Where((ExamFile t) => t.Equals(current)).FirstOrDefault<ExamFile>();
-					if (examFile != null)
+					ExamFile newFile = examDest.ExamFiles.Where(t => t.Equals(oldFile)).FirstOrDefault();
+					if (newFile != null)
 					{
-						dictionary.Add(current, examFile);
+						dictOldNewFiles.Add(oldFile, newFile);
 					}
 				}
 				catch (Exception ex)
@@ -506,25 +446,25 @@ namespace Zendeza.Services.Archive
 			{
 				string examFullPath = examDest.GetExamFullPath(resourceFolder);
 				FileOperation.CreateDirectory(examFullPath);
-				foreach (ExamFile current2 in examFileToModify)
+				foreach (ExamFile oldFile in examFileToModify)
 				{
-					string fileFullPath = current2.GetFileFullPath(resourceFolder);
-					string fileFullPath2 = dictionary[current2].GetFileFullPath(resourceFolder);
+					string sourceFile = oldFile.GetFileFullPath(resourceFolder);
+					string destFile = dictOldNewFiles[oldFile].GetFileFullPath(resourceFolder);
 					TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(28808), new object[]
 					{
-						fileFullPath2
+						destFile
 					});
-					FileOperation.CreateDirectoryFromFullPath(fileFullPath2);
+					FileOperation.CreateDirectoryFromFullPath(destFile);
 					TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(28879), new object[]
 					{
-						fileFullPath,
-						fileFullPath2
+						sourceFile,
+						destFile
 					});
-					FileOperation.RenameFile(fileFullPath, fileFullPath2);
+					FileOperation.RenameFile(sourceFile, destFile);
 					TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(28690), new object[]
 					{
-						fileFullPath,
-						fileFullPath2
+						sourceFile,
+						destFile
 					});
 				}
 			}
@@ -534,65 +474,55 @@ namespace Zendeza.Services.Archive
 				{
 					e2
 				});
-				result = null;
-				return result;
+				return null;
 			}
-			result = dictionary.Values.ToList<ExamFile>();
+			List<ExamFile> examFilesCopiedToDestination = dictOldNewFiles.Values.ToList();
 			// Only EEG files carry video references; each listed source ID is swapped for the ID
 			// of its renamed counterpart, so a header listing source IDs 5 and 9 whose pairs are
 			// 12 and 20 is rewritten to 12 and 20.
-			List<ExamFile> list = result.FindAll((ExamFile t) => t.IsEeg());
-			using (List<ExamFile>.Enumerator enumerator3 = list.GetEnumerator())
+			List<ExamFile> examFilesToAdjust = examFilesCopiedToDestination.FindAll(t => t.IsEeg());
+			foreach (ExamFile fileToAdjust in examFilesToAdjust)
 			{
-				while (enumerator3.MoveNext())
+				string fileFullPath = fileToAdjust.GetFileFullPath(resourceFolder);
+				try
 				{
-					ExamFile current3 = enumerator3.Current;
-					string fileFullPath3 = current3.GetFileFullPath(resourceFolder);
-					try
+					List<int> videoReferences = eegHeader4Helper.ReadVideoFileNumbers(fileFullPath);
+					List<int> newVideoFileNumbers = new List<int>();
+					foreach (int videoIdReference in videoReferences)
 					{
-						List<int> list2 = eegHeader4Helper.ReadVideoFileNumbers(fileFullPath3);
-						List<int> list3 = new List<int>();
-						using (List<int>.Enumerator enumerator4 = list2.GetEnumerator())
+						ExamFile videoReferenceFile = (from t in examFileToModify
+						where t.ID == videoIdReference
+						select t).FirstOrDefault();
+						// An ID with no matching file being modified is dropped from the
+						// rewritten list, so the header ends up with fewer entries than it
+						// had.
+						if (videoReferenceFile != null)
 						{
-							while (enumerator4.MoveNext())
-							{
-								int current4 = enumerator4.Current;
-								ExamFile examFile2 = (from t in examFileToModify
-								where t.ID == current4
-								select t).FirstOrDefault<ExamFile>();
-								// An ID with no matching file being modified is dropped from the
-								// rewritten list, so the header ends up with fewer entries than it
-								// had.
-								if (examFile2 != null)
-								{
-									list3.Add(dictionary[examFile2].ID);
-								}
-								else
-								{
-									TransferProcessor.Log.WarnFormat(ResourceStrings.GetString(30602), new object[]
-									{
-										current4
-									});
-								}
-							}
+							newVideoFileNumbers.Add(dictOldNewFiles[videoReferenceFile].ID);
 						}
-						eegHeader4Helper.WriteVideoFileNumbers(fileFullPath3, list3);
-					}
-					catch (Exception e)
-					{
-						TransferProcessor.Log.ErrorFormat(ResourceStrings.GetString(30658), new object[]
+						else
 						{
-							fileFullPath3,
-							e
-						});
-						// Files already renamed and headers already rewritten are not reverted
-						// here; a null result leaves cleanup to the caller.
-						result = null;
-						return result;
+							TransferProcessor.Log.WarnFormat(ResourceStrings.GetString(30602), new object[]
+							{
+								videoIdReference
+							});
+						}
 					}
+					eegHeader4Helper.WriteVideoFileNumbers(fileFullPath, newVideoFileNumbers);
+				}
+				catch (Exception e)
+				{
+					TransferProcessor.Log.ErrorFormat(ResourceStrings.GetString(30658), new object[]
+					{
+						fileFullPath,
+						e
+					});
+					// Files already renamed and headers already rewritten are not reverted
+					// here; a null result leaves cleanup to the caller.
+					return null;
 				}
 			}
-			return result;
+			return examFilesCopiedToDestination;
 		}
 		/// <summary>
 		/// For source and destination on the same drive files are renamed rather than copied, so a
@@ -600,56 +530,52 @@ namespace Zendeza.Services.Archive
 		/// </summary>
 		public bool MoveExamSameDrive(Exam exam, Resource sourceResource, Resource destResource, ArchiveContext sourceContext)
 		{
-			List<ExamFile> list = new List<ExamFile>();
-			List<ExamFile> list2 = new List<ExamFile>();
-			foreach (ExamFile current in exam.ExamFiles)
+			List<ExamFile> examFilesToCopy = new List<ExamFile>();
+			List<ExamFile> examFilesTransferredToDestination = new List<ExamFile>();
+			foreach (ExamFile examFile in exam.ExamFiles)
 			{
-				if (current.CanPerformMoveTo(sourceResource))
+				if (examFile.CanPerformMoveTo(sourceResource))
 				{
-					list.Add(current);
+					examFilesToCopy.Add(examFile);
 				}
 			}
-			foreach (ExamFile current2 in list)
+			foreach (ExamFile examFile in examFilesToCopy)
 			{
-				string fileFullPath = current2.GetFileFullPath(sourceResource);
-				string fileFullPath2 = current2.GetFileFullPath(destResource);
-				if (current2.IsFileIoLocked(sourceResource))
+				string sourcePath = examFile.GetFileFullPath(sourceResource);
+				string destPath = examFile.GetFileFullPath(destResource);
+				if (examFile.IsFileIoLocked(sourceResource))
 				{
 					TransferProcessor.Log.DebugFormat(ResourceStrings.GetString(30571), new object[]
 					{
-						fileFullPath
+						sourcePath
 					});
 					break;
 				}
 				try
 				{
-					FileOperation.CreateDirectoryFromFullPath(fileFullPath2);
-					FileOperation.RenameFile(fileFullPath, fileFullPath2);
+					FileOperation.CreateDirectoryFromFullPath(destPath);
+					FileOperation.RenameFile(sourcePath, destPath);
 				}
 				catch (Exception ex)
 				{
 					TransferProcessor.Log.ErrorFormat(ResourceStrings.GetString(30376), new object[]
 					{
-						fileFullPath,
-						fileFullPath2,
+						sourcePath,
+						destPath,
 						ex.Message
 					});
 					break;
 				}
-				list2.Add(current2);
+				examFilesTransferredToDestination.Add(examFile);
 			}
-			if (list2.Count == list.Count)
+			if (examFilesTransferredToDestination.Count == examFilesToCopy.Count)
 			{
 				TransferProcessor.Log.Debug(ResourceStrings.GetString(30410));
 				exam.Patient.SetVisibleInResource(destResource);
 				TransferProcessor.Log.Debug(ResourceStrings.GetString(30292));
-				using (List<ExamFile>.Enumerator enumerator3 = list.GetEnumerator())
+				foreach (ExamFile examFileDest in examFilesToCopy)
 				{
-					while (enumerator3.MoveNext())
-					{
-						ExamFile current3 = enumerator3.Current;
-						current3.UsedByResource = destResource.Description;
-					}
+					examFileDest.UsedByResource = destResource.Description;
 				}
 				try
 				{
@@ -664,24 +590,22 @@ namespace Zendeza.Services.Archive
 					// Rollback after a failed save renames each moved file back; a failed rename
 					// is logged and the loop goes on with the rest, and the method returns false
 					// either way.
-					foreach (ExamFile current4 in list2)
+					foreach (ExamFile examFileDest in examFilesTransferredToDestination)
 					{
-						string fileFullPath3 = current4.GetFileFullPath(destResource);
-						string fileFullPath4 = current4.GetFileFullPath(sourceResource);
+						string sourcePath = examFileDest.GetFileFullPath(destResource);
+						string destPath = examFileDest.GetFileFullPath(sourceResource);
 						try
 						{
-							FileOperation.RenameFile(fileFullPath3, fileFullPath4);
-							continue;
+							FileOperation.RenameFile(sourcePath, destPath);
 						}
 						catch (Exception ex3)
 						{
 							TransferProcessor.Log.ErrorFormat(ResourceStrings.GetString(30003), new object[]
 							{
-								fileFullPath3,
-								fileFullPath4,
+								sourcePath,
+								destPath,
 								ex3.Message
 							});
-							continue;
 						}
 					}
 					return false;
@@ -690,20 +614,20 @@ namespace Zendeza.Services.Archive
 				return true;
 			}
 			TransferProcessor.Log.Debug(ResourceStrings.GetString(29837));
-			foreach (ExamFile current5 in list2)
+			foreach (ExamFile examFileDest in examFilesTransferredToDestination)
 			{
-				string fileFullPath5 = current5.GetFileFullPath(destResource);
-				string fileFullPath6 = current5.GetFileFullPath(sourceResource);
+				string sourcePath = examFileDest.GetFileFullPath(destResource);
+				string destPath = examFileDest.GetFileFullPath(sourceResource);
 				try
 				{
-					FileOperation.RenameFile(fileFullPath5, fileFullPath6);
+					FileOperation.RenameFile(sourcePath, destPath);
 				}
 				catch (Exception ex4)
 				{
 					TransferProcessor.Log.ErrorFormat(ResourceStrings.GetString(30003), new object[]
 					{
-						fileFullPath5,
-						fileFullPath6,
+						sourcePath,
+						destPath,
 						ex4.Message
 					});
 				}
