@@ -27,12 +27,12 @@ namespace Zendeza.Services.Archive
             // point to is not looked at.
             var examTmp = examFileToAdd.First().Exam;
             //controllo presenaza esame paziente
-            var smookedExam = examTmp.GetExamPresentInArchive(context);
+            var examPresentInArchive = examTmp.GetExamPresentInArchive(context);
             // When the target already holds the exam, its patient, marker and fields stay as they
             // are, and the new files are only attached to it.
-            if (smookedExam != null)
+            if (examPresentInArchive != null)
             {
-                exam = smookedExam;
+                exam = examPresentInArchive;
             }else{
                 //aggiungo se esame non è presente
                 exam = new Exam();
@@ -60,7 +60,7 @@ namespace Zendeza.Services.Archive
                 context.SaveChanges();
             }
 
-            AddExanFile(context, examFileToAdd, exam);
+            AddExamFiles(context, examFileToAdd, exam);
 
             // Runs only after all files are attached, so it sees both the existing and the new
             // files of the exam. The second save stores whatever it changes.
@@ -70,15 +70,13 @@ namespace Zendeza.Services.Archive
             return exam;
         }
 
-        private static ICollection<ExamFile> AddExanFile(ArchiveContext context, ICollection<ExamFile> examFilesToTransfer,
+        private static ICollection<ExamFile> AddExamFiles(ArchiveContext context, ICollection<ExamFile> examFilesToTransfer,
             Exam targetExam)
         {
             ICollection<ExamFile> examFilesAdded = new List<ExamFile>();
             foreach (var examFile in examFilesToTransfer)
             {
-                var file = new ExamFile();
-                file = CreateExamFile(context, examFile, targetExam);
-                examFilesAdded.Add(file);
+                examFilesAdded.Add(CreateExamFile(context, examFile, targetExam));
             }
 
             return examFilesAdded;
@@ -157,13 +155,13 @@ namespace Zendeza.Services.Archive
             {
                 return storage; 
             }
-            Storage examFileTypeEquivalent = context.Storages
+            Storage storageEquivalent = context.Storages
                 .Where(a => a.Name == storage.Name)
                 .FirstOrDefault<Storage>();
 
-            if (examFileTypeEquivalent != null)
+            if (storageEquivalent != null)
             {
-                storage = examFileTypeEquivalent;
+                storage = storageEquivalent;
             }
             else
             {
@@ -196,7 +194,7 @@ namespace Zendeza.Services.Archive
                 patientEquivalent.Address = patient.Address;
                 // City, province and country are each matched on Name by itself, not as a chain.
                 // Two cities with the same name in different provinces map to one target city.
-                patientEquivalent.City = AddCities(context, patient.City);
+                patientEquivalent.City = AddCity(context, patient.City);
                 patientEquivalent.CityID = patientEquivalent.City.ID;
                 patientEquivalent.Province = AddProvince(context, patient.Province);
                 patientEquivalent.ProvinceID = patientEquivalent.Province.ID;
@@ -319,41 +317,41 @@ namespace Zendeza.Services.Archive
         }
 
         private static Province AddProvince(ArchiveContext context,
-            Province country)
+            Province province)
         {
-            Province countryEquivalent = context.Provinces
-                .Where(a => a.Name == country.Name)
+            Province provinceEquivalent = context.Provinces
+                .Where(a => a.Name == province.Name)
                 .FirstOrDefault<Province>();
 
-            if (countryEquivalent != null)
+            if (provinceEquivalent != null)
             {
-                country = countryEquivalent;
+                province = provinceEquivalent;
             }
             else
             {
-                country = context.Provinces.Add(new Province { Name = country.Name });
+                province = context.Provinces.Add(new Province { Name = province.Name });
                 context.SaveChanges();
             }
-            return country;
+            return province;
         }
 
-        private static City AddCities(ArchiveContext context,
-            City country)
+        private static City AddCity(ArchiveContext context,
+            City city)
         {
-            City countryEquivalent = context.Cities
-                .Where(a => a.Name == country.Name)
+            City cityEquivalent = context.Cities
+                .Where(a => a.Name == city.Name)
                 .FirstOrDefault<City>();
 
-            if (countryEquivalent != null)
+            if (cityEquivalent != null)
             {
-                country = countryEquivalent;
+                city = cityEquivalent;
             }
             else
             {
-                country = context.Cities.Add(new City { Name = country.Name });
+                city = context.Cities.Add(new City { Name = city.Name });
                 context.SaveChanges();
             }
-            return country;
+            return city;
         }
     }
 }
