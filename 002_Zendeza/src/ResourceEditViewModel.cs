@@ -177,8 +177,7 @@ internal class ResourceEditViewModel : ViewModelBase
         if (SelectedResource == null)
             return false;               
 
-        bool b = !String.IsNullOrEmpty(SelectedResource.DatabaseName) && !String.IsNullOrEmpty(SelectedResource.ServerName);
-        return b;
+        return !String.IsNullOrEmpty(SelectedResource.DatabaseName) && !String.IsNullOrEmpty(SelectedResource.ServerName);
     }
 
     #endregion Command Functions

@@ -66,9 +66,9 @@ namespace Zendeza.Services.Archive
                         .ToList()
                         .FindAll(e => e.Equals(examFile));
 
-                // A matching file is not enough. The owning exam must also have the same rv values
+                // A matching file is not enough. The owning exam must also have the same flags
                 // and comment.
-                var exam1 = res.FirstOrDefault(e =>
+                var matchingFile = res.FirstOrDefault(e =>
                     e.Exam.Flag1 == exam.Flag1 &&
                     e.Exam.Flag2 == exam.Flag2 &&
                     e.Exam.Flag3 == exam.Flag3 &&
@@ -79,8 +79,8 @@ namespace Zendeza.Services.Archive
                     e.Exam.Comment == exam.Comment
                 );
 
-                if (exam1 != null)
-                    return exam1.Exam;
+                if (matchingFile != null)
+                    return matchingFile.Exam;
             }
 
             return null;
@@ -149,11 +149,9 @@ namespace Zendeza.Services.Archive
                     "Found more than one patient with the same PatientCode (RM)");
             }
 
-            var patientFound2 = archiveContext.Patients.Where(p =>
+            return archiveContext.Patients.Where(p =>
                 p.FirstName == patient.FirstName && p.LastName == patient.LastName &&
                 p.BirthDate == patient.BirthDate).FirstOrDefault();
-
-            return patientFound2;
         }
     }
 }

@@ -122,11 +122,11 @@ namespace Zendeza.Domain.Core.Archive
             }
 
             // Check for Locked files
-            foreach (ExamFile filesInArchive1 in examFilesInResource)
+            foreach (ExamFile examFile in examFilesInResource)
             {
                 // This stops at the first file that cannot be opened exclusively. A missing file
                 // also counts as locked.
-                if (filesInArchive1.IsFileIoLocked(resource))
+                if (examFile.IsFileIoLocked(resource))
                 {
                     log.TraceFormat("Si è verificato un errrore: Exam Locked");
                     return false;
