@@ -54,7 +54,7 @@ namespace Zendeza.Services.Archive
                     // rollback.
                     break;
                 }                 
-                if (await CopyFileSystemWithReport(sourcePath, destPath, cancellationToken))
+                if (await CopyFileAsync(sourcePath, destPath, cancellationToken))
                 {
                     examFilesCopiedToDestination.Add(examFile);
                     // This is an integer percentage. 3 of 4 files reports 75. The loop never runs
@@ -269,8 +269,8 @@ namespace Zendeza.Services.Archive
                     }
 
 
-                bool copyResult = await CopyFileSystemWithSizeCompareAsync(sourceFullPath, fileDest, cancellationToken);
-                if (copyResult == false)
+                bool renameResult = await RenameFileAsync(sourceFullPath, fileDest, cancellationToken);
+                if (renameResult == false)
                 {
                     FileOperation.DeleteDirectoryFromFullPath(fileDest);
                     return false; 
@@ -325,7 +325,7 @@ namespace Zendeza.Services.Archive
                         return true;
                     }
 
-                    bool copyResult = await CopyFileSystemWithReport(fileSource, fileDest, cancellationToken);
+                    bool copyResult = await CopyFileAsync(fileSource, fileDest, cancellationToken);
                     if (copyResult == false)
                     {
                         log.Debug("File not copyed");
@@ -345,7 +345,7 @@ namespace Zendeza.Services.Archive
 
         }
 
-        private async Task<bool> CopyFileSystemWithReport(string source, string dest,  CancellationToken cancellationToken)
+        private async Task<bool> CopyFileAsync(string source, string dest,  CancellationToken cancellationToken)
         {
             try
             {
@@ -389,7 +389,7 @@ namespace Zendeza.Services.Archive
             return true;
         }
 
-        private async Task<bool> CopyFileSystemWithSizeCompareAsync(string source, string dest, CancellationToken cancellationToken)
+        private async Task<bool> RenameFileAsync(string source, string dest, CancellationToken cancellationToken)
         {
             try
             {
@@ -491,7 +491,7 @@ namespace Zendeza.Services.Archive
             // create new file into destination resource
             // to delete if don't have file visibility on destination resource
 
-            EegHeader4Helper eegHeaderHeler = new EegHeader4Helper();          
+            EegHeader4Helper eegHeaderHelper = new EegHeader4Helper();          
 
             Dictionary<ExamFile, ExamFile> dictOldNewFiles = new Dictionary<ExamFile, ExamFile>();
             foreach (ExamFile oldFile in examFileToModify)
@@ -561,9 +561,9 @@ namespace Zendeza.Services.Archive
                     // ID of its matched file in the target exam. IDs that are not in
                     // examFileToModify are dropped rather than kept. For example, header [12, 15]
                     // where 12 matches new ID 40 and 15 is unknown is rewritten as [40].
-                    List<int> videoReferences4Files = eegHeaderHeler.ReadVideoFileNumbers(fileFullPath);
-                    List<int> newFieVideofileNum = new List<int>();
-                    foreach(int videoIdReference in videoReferences4Files)
+                    List<int> videoReferences = eegHeaderHelper.ReadVideoFileNumbers(fileFullPath);
+                    List<int> newVideoFileNumbers = new List<int>();
+                    foreach(int videoIdReference in videoReferences)
                     {
                         ExamFile videoReferenceFile = examFileToModify.Where(e => e.ID == videoIdReference).FirstOrDefault();
                         if(videoReferenceFile != null)
@@ -571,7 +571,7 @@ namespace Zendeza.Services.Archive
                             // This throws if the referenced video file had no match in the target
                             // exam. The catch then returns null after the renames have already
                             // happened.
-                            newFieVideofileNum.Add(dictOldNewFiles[videoReferenceFile].ID);
+                            newVideoFileNumbers.Add(dictOldNewFiles[videoReferenceFile].ID);
                         }
                         else
                         {
@@ -580,7 +580,7 @@ namespace Zendeza.Services.Archive
                     }
                     
                     // overwrite the file reference with the visible video file num
-                    eegHeaderHeler.WriteVideoFileNumbers(fileFullPath, newFieVideofileNum);
+                    eegHeaderHelper.WriteVideoFileNumbers(fileFullPath, newVideoFileNumbers);
                 }
                 catch (Exception ex)
                 {
@@ -607,13 +607,13 @@ namespace Zendeza.Services.Archive
 
             // Move
             List<ExamFile> examFilesToCopy = new List<ExamFile>();
-            List<ExamFile> examFilesTransfertedToDestination;
+            List<ExamFile> examFilesTransferredToDestination;
             foreach (ExamFile examFile in exam.ExamFiles)
                 if (examFile.CanPerformMoveTo(sourceResource))
                 {
                     examFilesToCopy.Add(examFile);
                 }
-            examFilesTransfertedToDestination = new List<ExamFile>();
+            examFilesTransferredToDestination = new List<ExamFile>();
 
            
             foreach (ExamFile examFile in examFilesToCopy)
@@ -640,13 +640,13 @@ namespace Zendeza.Services.Archive
                     break;
                 }
 
-                examFilesTransfertedToDestination.Add(examFile);
+                examFilesTransferredToDestination.Add(examFile);
             }
 
 
             // With an empty list both counts are 0, so visibility is switched and saved without
             // moving anything.
-            if (examFilesTransfertedToDestination.Count == examFilesToCopy.Count)
+            if (examFilesTransferredToDestination.Count == examFilesToCopy.Count)
             {
                 // delete old record
                 #region Data Transfer 
@@ -676,7 +676,7 @@ namespace Zendeza.Services.Archive
                     log.ErrorFormat("Exception on save the changes during the exam transfer: {0}", ex.Message);
 
                     //delete file system
-                    foreach (ExamFile examFileDest in examFilesTransfertedToDestination)
+                    foreach (ExamFile examFileDest in examFilesTransferredToDestination)
                     {
                         string sourcePath = examFileDest.GetFileFullPath(destResource);
                         string destPath = examFileDest.GetFileFullPath(sourceResource);
@@ -702,7 +702,7 @@ namespace Zendeza.Services.Archive
             {
                 log.Debug("Exam transfer ERROR: can not complete file transfer");
                 //restore file system
-                foreach (ExamFile examFileDest in examFilesTransfertedToDestination)
+                foreach (ExamFile examFileDest in examFilesTransferredToDestination)
                 {
                     string sourcePath = examFileDest.GetFileFullPath(destResource);
                     string destPath = examFileDest.GetFileFullPath(sourceResource);
