@@ -58,19 +58,15 @@ namespace Zendeza.Data.Archive
         /// <returns>Список объектов</returns>
         public virtual IList<T> GetAllDetached(params Expression<System.Func<T, object>>[] navigationProperties)
         {
-            List<T> list;
-
             // Each navigation property is added as an Include, so related data is loaded in the
             // same query.
             IQueryable<T> query = dbSet;
             //Проверка параметров фильтрации
             foreach (Expression<System.Func<T, object>> navigationProperty in navigationProperties) 
-                query = System.Data.Entity.QueryableExtensions.Include(query, navigationProperty);
+                query = query.Include(navigationProperty);
 
             //Выполнение запроса
-            list = System.Data.Entity.QueryableExtensions.AsNoTracking(query).ToList();
-
-            return list;
+            return query.AsNoTracking().ToList();
         }
 
         /// <summary>
@@ -81,16 +77,13 @@ namespace Zendeza.Data.Archive
         /// <returns>Список объектов</returns>
         public virtual IList<T> GetListDetached(System.Func<T, bool> where, params Expression<System.Func<T, object>>[] navigationProperties)
         {
-            List<T> list;
             //Настройка запроса
             IQueryable<T> query = dbSet;
             //Проверка параметров фильтрации
-            foreach (Expression<System.Func<T, object>> navigationProperty in navigationProperties) query = System.Data.Entity.QueryableExtensions.Include(query, navigationProperty);
+            foreach (Expression<System.Func<T, object>> navigationProperty in navigationProperties) query = query.Include(navigationProperty);
 
             //Выполнение запроса
-            list = System.Data.Entity.QueryableExtensions.AsNoTracking(query).Where(where).ToList();
-
-            return list;
+            return query.AsNoTracking().Where(where).ToList();
         }
 
         /// <summary>
@@ -101,16 +94,13 @@ namespace Zendeza.Data.Archive
         /// <returns>Объекта</returns>
         public virtual T GetSingleDetached(System.Func<T, bool> where, params Expression<System.Func<T, object>>[] navigationProperties)
         {
-            T item = null;
             //Настройка запроса
             IQueryable<T> query = dbSet;
             //Проверка параметров фильтрации
-            foreach (Expression<System.Func<T, object>> navigationProperty in navigationProperties) query = System.Data.Entity.QueryableExtensions.Include(query, navigationProperty);
+            foreach (Expression<System.Func<T, object>> navigationProperty in navigationProperties) query = query.Include(navigationProperty);
 
             //Выполнение запроса
-            item = System.Data.Entity.QueryableExtensions.AsNoTracking(query).FirstOrDefault(where);
-
-            return item;
+            return query.AsNoTracking().FirstOrDefault(where);
         }
 
         #endregion

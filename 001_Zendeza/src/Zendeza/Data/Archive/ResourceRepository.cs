@@ -25,28 +25,28 @@ namespace Zendeza.Data.Archive
         /// Maps one row of the Risorse table to a Resource. The column names must match the Access
         /// schema exactly, or Field throws.
         /// </summary>
-        private Resource BindRowToDbResource(DataRow t)
+        private Resource BindRowToDbResource(DataRow row)
         {
             Resource resource = new Resource();
             
             // Field<int> and Field<bool> throw on a DBNull cell, so these columns must never be
             // empty. The string fields below simply become null instead.
-            resource.ID = t.Field<int>("IDRisorsa");
-            resource.Description = t.Field<string>("Descrizione");
+            resource.ID = row.Field<int>("IDRisorsa");
+            resource.Description = row.Field<string>("Descrizione");
 
-            resource.PathResource = t.Field<string>("PathRisorsa");
-            resource.DbLink = t.Field<string>("DbCollegato");
+            resource.PathResource = row.Field<string>("PathRisorsa");
+            resource.DbLink = row.Field<string>("DbCollegato");
 
-            resource.Visible = t.Field<bool>("Visualizza");
-            resource.ModeRW = t.Field<bool>("ReadWrite");
-            resource.Removable = t.Field<bool>("Rimovibile");
-            resource.DoubleSide = t.Field<bool>("Pagine2Facciate");
+            resource.Visible = row.Field<bool>("Visualizza");
+            resource.ModeRW = row.Field<bool>("ReadWrite");
+            resource.Removable = row.Field<bool>("Rimovibile");
+            resource.DoubleSide = row.Field<bool>("Pagine2Facciate");
 
-            resource.Provider = t.Field<string>("Provider");
-            resource.ServerName = t.Field<string>("NomeServer");
-            resource.DatabaseName = t.Field<string>("DatabaseName");
-            resource.User = t.Field<string>("Utente");
-            resource.Password = t.Field<string>("Password");
+            resource.Provider = row.Field<string>("Provider");
+            resource.ServerName = row.Field<string>("NomeServer");
+            resource.DatabaseName = row.Field<string>("DatabaseName");
+            resource.User = row.Field<string>("Utente");
+            resource.Password = row.Field<string>("Password");
 
             // SQL authentication is set only when both user and password are non-empty. With only
             // one of them present, the flag keeps its default value.
